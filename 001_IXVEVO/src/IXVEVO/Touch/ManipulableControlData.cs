@@ -1,0 +1,46 @@
+using System;
+using System.Windows;
+
+namespace IXVEVO.Touch
+{
+    /// <summary>
+    /// Saved placement of a ManipulableControl, used to compare and restore it.
+    /// </summary>
+    public struct ManipulableControlData
+    {
+        public double Scale;
+        public double Angle;
+        public double X;
+        public double Y;
+        public int Z;
+
+        public override bool Equals(object obj)
+        {
+            if (!(obj is ManipulableControlData))
+            {
+                return false;
+            }
+            ManipulableControlData data2 = (ManipulableControlData)obj;
+            // Exact double comparison, so values that differ only by rounding count as different.
+            return this.Scale == data2.Scale && this.Angle == data2.Angle && this.X == data2.X && this.Y == data2.Y && this.Z == data2.Z;
+        }
+
+        public override int GetHashCode()
+        {
+            // Combining with AND tends toward few set bits, so many values share a hash. This
+            // stays consistent with Equals because equal fields give equal hashes.
+            return this.Scale.GetHashCode() & this.Angle.GetHashCode() & this.X.GetHashCode() & this.Y.GetHashCode() & this.Z.GetHashCode();
+        }
+
+        public static bool operator ==(ManipulableControlData a, ManipulableControlData b)
+        {
+            // Return true if the fields match:
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(ManipulableControlData a, ManipulableControlData b)
+        {
+            return !a.Equals(b);
+        }
+    }
+}
