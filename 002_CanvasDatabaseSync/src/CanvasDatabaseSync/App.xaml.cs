@@ -52,7 +52,7 @@ namespace CanvasDatabaseSync
                 // The log is appended to under the local application data folder. Each entry has
                 // separator lines, a timestamp, the exception and any inner exception.
                 string filename = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +
-                                      @"\Hewlett-Calmelix\TouchSmart\Canvas\error.log";
+                                      @"\MellaDor\TouchSmart\Canvas\error.log";
                 File.AppendAllText(filename, "----------------------------------------------------------");
                 File.AppendAllText(filename, "\r\n");
                 File.AppendAllText(filename, DateTime.Now.ToString());
