@@ -187,7 +187,7 @@ namespace IXVEVO.TouchSmart.Library
         ///////////////////////////////////////////////////////////////////
         // Checkout DependencyProperties to see why this is public static readonly
         public static readonly DependencyProperty NotificationProperty =
-            DependencyProperty.Register("Notification", typeof(IXVEVO.TouchSmart.Library.SCHelpers.AppNotification), typeof(SmartCenter), new UIPropertyMetadata(null));
+            DependencyProperty.Register("Notification", typeof(IXVEVO.TouchSmart.Library.SCHelpers.AppNotification), typeof(SmartCenter), new UIPropertyMetadata(default(IXVEVO.TouchSmart.Library.SCHelpers.AppNotification)));
 
         /// <summary>
         /// The appnotification property provides
@@ -761,6 +761,7 @@ namespace IXVEVO.TouchSmart.Library
             // BeginInit and EndInit together mark the dictionary as fully initialised before it is
             // merged.
             resourcedictionary.BeginInit();
+            resourcedictionary["ThemeDictionaryMerged"] = true;
             resourcedictionary.EndInit();
 
             // This looks for the merged dictionary that holds the "ThemeDictionaryMerged" key. If
