@@ -66,6 +66,7 @@ namespace IXVEVO.Touch
             Gestures.TouchMove += new TouchMoveDelegate(Gestures_TouchMove);
             Gestures.TouchUp += new TouchUpDelegate(Gestures_TouchUp);
             Gestures.TouchDown += new TouchDownDelegate(Gestures_TwoTouchDown);
+            Gestures.TouchPanned += new TouchPanDelegate(Gestures_TwoTouchPanned);
         }
 
         /// <summary>

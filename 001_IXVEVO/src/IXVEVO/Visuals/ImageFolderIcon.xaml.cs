@@ -283,6 +283,7 @@ namespace IXVEVO.Visuals
             ImageFolderIconData ifd = (ImageFolderIconData)data;
 
             _fullPath = ifd.FullPath;
+            ImagePaths = ifd.ImagePaths;
             Title = ifd.Title;
             // Title must be set before NumImages, because setting NumImages builds the caption
             // from the title.

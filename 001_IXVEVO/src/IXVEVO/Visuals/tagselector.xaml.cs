@@ -254,7 +254,7 @@ namespace IXVEVO.Visuals {
         }
         // Searches for an imagetag already in the style: tag;num;image1;image2;...
         public ImageTagIcon FindImageTag(string tag) {
-            string[] itemData = (string[])MainSelector.ItemData.ToArray(typeof(string));
+            string[] itemData = MainSelector.ItemData.Cast<ImageTagIconData>().Select(d => d.TagName + ";").ToArray();
             for (int i = 0; i < itemData.Length; i++) {
                 // The tag name is the text before the first ';'.
                 if (itemData[i].Substring(0, itemData[i].IndexOf(';')) == tag) {
@@ -269,7 +269,7 @@ namespace IXVEVO.Visuals {
         }
         // Adds an image tag, and makes sure it is in alphabetical order
         public void AddImageTag(string tag) {
-            string[] itemData = (string[])MainSelector.ItemData.ToArray(typeof(string));
+            string[] itemData = MainSelector.ItemData.Cast<ImageTagIconData>().Select(d => d.TagName + ";").ToArray();
 
             for (int i = 0; i < itemData.Length; i++) {
                 if (itemData[i].Substring(0, itemData[i].IndexOf(';')).CompareTo(tag) > 0) {

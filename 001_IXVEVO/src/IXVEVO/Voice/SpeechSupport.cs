@@ -115,15 +115,17 @@ namespace IXVEVO.Voice
         {
             if (SpeechEngine != null)
             {
+                // The thread works on its own reference, since the field is cleared below.
+                SpeechRecognitionEngine engine = SpeechEngine;
                 Thread st=new Thread(new ThreadStart(() =>
                 {
                     try
                     {
-                        SpeechEngine.UnloadAllGrammars();
+                        engine.UnloadAllGrammars();
                         
-                        SpeechEngine.RecognizeAsyncCancel();
-                        SpeechEngine.RecognizeAsyncStop();
-                        SpeechEngine.Dispose();
+                        engine.RecognizeAsyncCancel();
+                        engine.RecognizeAsyncStop();
+                        engine.Dispose();
                     }
                     catch
                     {
@@ -134,6 +136,7 @@ namespace IXVEVO.Voice
 
                     bStatus = false;
                 }));
+                st.Start();
                 
                 // From here Start, Stop and Update return false until InitializeSpeech runs again.
                 SpeechEngine = null;

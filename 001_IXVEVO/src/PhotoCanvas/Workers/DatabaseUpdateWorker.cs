@@ -16,10 +16,10 @@ namespace PhotoCanvas.Workers
     {
         // Filename of database
         private const string FILENAME = "CanvasData.mdb";
-        private static string DIRECTORY = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Hewlett-Calmelix\TouchSmart\Canvas";
+        private static string DIRECTORY = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MellaDor\TouchSmart\Canvas";
         private const string UPDATE_EXE = "CanvasDatabaseSync";
 
-        private const string OLEDB_STR = "Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=DB_PASSWORD_PLACEHOLDER;" +
+        private const string OLEDB_STR = "Provider=Microsoft.Jet.OLEDB.4.0;Jet OLEDB:Database Password=DATABASE_PASSWORD;" +
             "Data Source=";
 
         // Value is in milliseconds == 10 seconds
