@@ -16,7 +16,7 @@ namespace IXVEVO.Visuals
         public static readonly string[] Commands = { "clear", "print", "cancel", "tags", "folders" };
 
         private readonly SpeechSupport Speech = new SpeechSupport();
-        private bool Initialized;
+        private bool SpeechReady;
 
         /// <summary>
         /// Raised on the UI thread with each recognised command word.
@@ -37,9 +37,9 @@ namespace IXVEVO.Visuals
                 Speech.StopSpeech();
                 return;
             }
-            if (!Initialized)
+            if (!SpeechReady)
             {
-                Initialized = Speech.InitializeSpeech() && Speech.UpdateSpeechGrammar(Commands, true);
+                SpeechReady = Speech.InitializeSpeech() && Speech.UpdateSpeechGrammar(Commands, true);
             }
             Speech.StartSpeech();
         }

@@ -89,6 +89,8 @@ namespace IXVEVO.Visuals
             FolderSelector.ToggleButton.Unchecked += new RoutedEventHandler(FolderSelector_Unchecked);
             FolderSelector.ToggleButton.IsEnabled = false;
             FolderSelector.ToggleButton.IsChecked = true;
+
+            Layout = TouchSmart.Library.SCHelpers.LayoutState.ImageEditLayout;
         }
         #endregion
 
@@ -137,6 +139,21 @@ namespace IXVEVO.Visuals
         #endregion
 
         #region AddTags & SpeechHelp
+
+        private void PanelBtn_Checked(object sender, RoutedEventArgs e)
+        {
+            ShowTagAdderAndSpeechHelp();
+        }
+
+        private void VoiceHelpBtn_Unchecked(object sender, RoutedEventArgs e)
+        {
+            ((Storyboard)FindResource("FastHideSpeechCommands")).Begin(this);
+        }
+
+        private void AddTagsBtn_Unchecked(object sender, RoutedEventArgs e)
+        {
+            ((Storyboard)FindResource("FastHideTagAdder")).Begin(this);
+        }
 
         private void SwapBtn_Checked(object sender, RoutedEventArgs e)
         {

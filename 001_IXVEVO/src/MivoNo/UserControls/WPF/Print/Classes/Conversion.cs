@@ -521,6 +521,7 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 			// Orientation is always overwritten, and portrait is used whenever the landscape flag
 			// is off.
 			printTicket.PageOrientation = nativePrintSupport.IsOrientationLandscape ? PageOrientation.Landscape : PageOrientation.Portrait;
+			printTicket.Duplexing = nativePrintSupport.PrintDuplexing;
 
 			return printTicket;
 		}
