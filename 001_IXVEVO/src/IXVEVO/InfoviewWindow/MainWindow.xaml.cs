@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -165,14 +166,27 @@ namespace IXVEVO.TouchSmart.InfoviewWindow
             PrintScreen.PreviousButtonClicked += new RoutedEventHandler(PrintScreen_Closed);
             PrintScreen.ApplicationPrintingCancelled += new RoutedEventHandler(PrintScreen_Closed);
             PrintScreen.ApplicationPrintingCompleted += new RoutedEventHandler(PrintScreen_Closed);
+            PrintScreen.ApplicationLaunchXPSDoc += new RoutedEventHandler(PrintScreen_ApplicationLaunchXPSDoc);
             PrintHost.Content = PrintScreen;
             // No paper sizes given: the print screen's stored preferred sizes are used.
             PrintScreen.SetPrintContent(pages, null);
             PrintScreen.Show();
         }
 
+        /// <summary>
+        /// A virtual printer saved the pages to a file: it is opened for the user.
+        /// </summary>
+        private void PrintScreen_ApplicationLaunchXPSDoc(object sender, RoutedEventArgs e)
+        {
+            Process.Start((string)e.Source);
+        }
+
         private void PrintScreen_Closed(object sender, RoutedEventArgs e)
         {
+            if (PrintScreen == null)
+            {
+                return;
+            }
             PrintScreen.CloseAnimation();
             PrintHost.Content = null;
             PrintScreen = null;
