@@ -170,14 +170,15 @@ namespace IXVEVO.Helpers
             Move(device, position);
             Devices.Remove(device);
             contact.IsDown = false;
+            if (DateTime.Now - LastMove > MOMENTUM_WINDOW)
+            {
+                // The contact rested before it lifted, so nothing slides on.
+                contact.PositionChanged = new Point();
+                LastAngleChanged = 0;
+            }
 
             TouchUpEventArgs up = Fill(new TouchUpEventArgs(), contact, contact.PositionChanged);
-            up.Momentum = new TouchMomentum();
-            if (DateTime.Now - LastMove <= MOMENTUM_WINDOW)
-            {
-                up.Momentum.Movement = contact.PositionChanged;
-                up.Momentum.Angle = LastAngleChanged;
-            }
+            up.Momentum = new TouchMomentum { Movement = contact.PositionChanged, Angle = LastAngleChanged };
             if (TouchUp != null)
             {
                 TouchUp(this, up);
