@@ -1,9 +1,12 @@
 // Stand-in for the ShellInterop library, which is not to be had here: only the members that the
 // two PicturesLibraryLoader classes call. It reads the library's folders from the library's
-// definition file instead of asking the Windows shell for them.
+// definition file instead of asking the Windows shell for them, and resolves the known folders
+// that the file names through the shell's known-folder lookup, or where that lookup isn't there
+// (as under Mono) through a table of the Pictures folders.
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Xml;
 
 namespace ShellInterop
@@ -15,7 +18,7 @@ namespace ShellInterop
             Pictures
         }
 
-        // The known folders a library definition names by id, and where each one lies.
+        // Where the shell's lookup isn't there: the known folders a library names by default.
         private static readonly Hashtable KnownFolders = new Hashtable(StringComparer.OrdinalIgnoreCase)
         {
             { "{33E28130-4E1E-4676-835A-98395C3BC3BB}", Environment.SpecialFolder.MyPictures },
@@ -40,12 +43,7 @@ namespace ShellInterop
                 string location = url.InnerText.Trim();
                 if (location.StartsWith("knownfolder:", StringComparison.OrdinalIgnoreCase))
                 {
-                    object known = KnownFolders[location.Substring("knownfolder:".Length)];
-                    if (known == null)
-                    {
-                        throw new NotSupportedException("Unknown folder in " + file + ": " + location);
-                    }
-                    location = Environment.GetFolderPath((Environment.SpecialFolder)known);
+                    location = GetKnownFolderPath(location.Substring("knownfolder:".Length), file);
                 }
                 if (!Path.IsPathRooted(location))
                 {
@@ -58,6 +56,42 @@ namespace ShellInterop
                 throw new InvalidDataException(file + " names no folders");
             }
             return folders;
+        }
+
+        [DllImport("shell32.dll")]
+        private static extern int SHGetKnownFolderPath([MarshalAs(UnmanagedType.LPStruct)] Guid rfid, uint dwFlags, IntPtr hToken, out IntPtr ppszPath);
+
+        /// <summary>
+        /// The path of a known folder, given by its id; throws when it can't be resolved.
+        /// </summary>
+        private static string GetKnownFolderPath(string id, string file)
+        {
+            try
+            {
+                IntPtr path;
+                int result = SHGetKnownFolderPath(new Guid(id), 0, IntPtr.Zero, out path);
+                try
+                {
+                    if (result >= 0)
+                    {
+                        return Marshal.PtrToStringUni(path);
+                    }
+                }
+                finally
+                {
+                    Marshal.FreeCoTaskMem(path);
+                }
+            }
+            catch (TypeLoadException)
+            {
+                // No shell32, or one without the lookup.
+                object known = KnownFolders[id];
+                if (known != null)
+                {
+                    return Environment.GetFolderPath((Environment.SpecialFolder)known);
+                }
+            }
+            throw new NotSupportedException("Unknown folder in " + file + ": knownfolder:" + id);
         }
     }
 }

@@ -58,6 +58,8 @@ namespace IXVEVO.Tests
             Assert.ThrowsAny<Exception>(() => IXVEVO.Helpers.PicturesLibraryLoader.GetPicturesLibrarySubfolders());
             WriteLibrary();
             Assert.ThrowsAny<Exception>(() => IXVEVO.Helpers.PicturesLibraryLoader.GetPicturesLibrarySubfolders());
+            WriteLibrary("knownfolder:{00000000-0000-0000-0000-0000000000AB}");
+            Assert.ThrowsAny<Exception>(() => IXVEVO.Helpers.PicturesLibraryLoader.GetPicturesLibrarySubfolders());
         }
     }
 }
