@@ -178,7 +178,8 @@ namespace IXVEVO.TouchSmart.InfoviewWindow
         /// </summary>
         private void PrintScreen_ApplicationLaunchXPSDoc(object sender, RoutedEventArgs e)
         {
-            Process.Start((string)e.Source);
+            // RaiseEvent makes Source the print screen; the path stays in OriginalSource.
+            Process.Start((string)e.OriginalSource);
         }
 
         private void PrintScreen_Closed(object sender, RoutedEventArgs e)

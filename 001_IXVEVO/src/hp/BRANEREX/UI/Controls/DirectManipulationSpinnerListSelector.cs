@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Windows;
 
 namespace hp.BRANEREX.UI.Controls
@@ -28,6 +29,28 @@ namespace hp.BRANEREX.UI.Controls
         private void Spinner_ItemSelected(object sender, ItemSelectedEventArgs e)
         {
             IsPopUpOpen = false;
+        }
+
+        // The selected value is shown while the list's containers, in the closed pop-up, are not
+        // yet made: it is taken from the items at SelectedIndex.
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == SelectedIndexProperty)
+            {
+                ShowSelectedValue();
+            }
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            ShowSelectedValue();
+        }
+
+        private void ShowSelectedValue()
+        {
+            SelectedItem = SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
         }
     }
 }

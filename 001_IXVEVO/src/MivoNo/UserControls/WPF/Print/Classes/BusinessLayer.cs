@@ -221,6 +221,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
         private void GeneratePreviews(PageOrientation orientation, bool retain)
         {
             int current = nativePrintSupport.CurrentSelectedPreviewImage;
+            // Pages are laid out in the printable area of the paper selected now.
+            nativePrintSupport.PageImageableArea = printerLayer.GetPageImageableArea(nativePrintSupport.SelectedPageMediaSize);
             previewGenerator.shallRetainPreferredOrientations = retain;
             previewGenerator.previewContentCollectionForImageOrientation = retain
                 ? nativePrintSupport.PreviewImageCollection.ToList()

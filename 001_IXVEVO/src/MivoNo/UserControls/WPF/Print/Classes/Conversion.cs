@@ -521,7 +521,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 			// Orientation is always overwritten, and portrait is used whenever the landscape flag
 			// is off.
 			printTicket.PageOrientation = nativePrintSupport.IsOrientationLandscape ? PageOrientation.Landscape : PageOrientation.Portrait;
-			printTicket.Duplexing = nativePrintSupport.PrintDuplexing;
+			// The sides follow the two-sided choice and the orientation, as in the saved preferences.
+			printTicket.Duplexing = ConvertToPrintingPreference().Duplexing;
 
 			return printTicket;
 		}

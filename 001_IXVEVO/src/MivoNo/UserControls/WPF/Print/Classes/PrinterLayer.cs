@@ -517,6 +517,17 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             return pageMediaSize;
         }
 
+        /// <summary>
+        /// The printer's imageable area on the paper given, in portrait.
+        /// </summary>
+        internal PageImageableArea GetPageImageableArea(PageMediaSize pageMediaSize)
+        {
+            PrintTicket printTicket = this.userPrintTicket.Clone();
+            printTicket.PageMediaSize = pageMediaSize;
+            printTicket.PageOrientation = PageOrientation.Portrait;
+            return this.defaultPrintQueue.GetPrintCapabilities(printTicket).PageImageableArea;
+        }
+
         private bool IsPrinterReadyToPrint()
         {
             bool canPrint = true;
