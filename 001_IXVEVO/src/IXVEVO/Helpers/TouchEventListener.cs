@@ -73,6 +73,8 @@ namespace IXVEVO.Helpers
 
         private void Target_StylusDown(object sender, StylusDownEventArgs e)
         {
+            // Captured, as the mouse is, so a lift over another element still ends the contact.
+            e.StylusDevice.Capture(Target);
             Down(e.StylusDevice.Id, e.GetPosition(Target));
         }
 
@@ -84,6 +86,7 @@ namespace IXVEVO.Helpers
         private void Target_StylusUp(object sender, StylusEventArgs e)
         {
             Up(e.StylusDevice.Id, e.GetPosition(Target));
+            e.StylusDevice.Capture(null);
         }
         #endregion
 

@@ -208,12 +208,6 @@ namespace IXVEVO.TouchSmart.InfoviewWindow
                 case "print":
                     CanvasUI.PrintBtn.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
                     break;
-                case "cancel":
-                    if (PrintScreen != null)
-                    {
-                        PrintScreen.btnCancelPrint.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
-                    }
-                    break;
                 case "tags":
                     CanvasUI.TagSelector.ToggleButton.IsChecked = true;
                     break;

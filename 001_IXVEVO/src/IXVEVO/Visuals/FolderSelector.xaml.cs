@@ -91,7 +91,9 @@ namespace IXVEVO.Visuals
 
         private void FolderFetcher_DatabaseChanged(object sender, RoutedEventArgs e)
         {
+            // Abort doesn't wait for the thread to end, so the guard would still see it alive.
             AbortThread(DBUpdater);
+            DBUpdater = null;
             PopulateFolders();
         }
         #endregion
@@ -100,6 +102,7 @@ namespace IXVEVO.Visuals
         internal void RePopulate()
         {
             AbortThread(DBUpdater);
+            DBUpdater = null;
             MainSelector.ResetItems();
             SubSelector.ResetItems();
             HideSubSelector();

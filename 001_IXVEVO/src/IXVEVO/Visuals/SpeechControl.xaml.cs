@@ -13,7 +13,7 @@ namespace IXVEVO.Visuals
         /// <summary>
         /// The words, each the name of an action the program has.
         /// </summary>
-        public static readonly string[] Commands = { "clear", "print", "cancel", "tags", "folders" };
+        public static readonly string[] Commands = { "clear", "print", "tags", "folders" };
 
         private readonly SpeechSupport Speech = new SpeechSupport();
         private bool SpeechReady;
@@ -58,12 +58,16 @@ namespace IXVEVO.Visuals
         }
 
         /// <summary>
-        /// Stops listening and lets the recognizer go, as the program exits.
+        /// Stops listening and lets the recognizer go, as the program exits. Only a recognizer
+        /// that got its grammar is let go: releasing one without it fails.
         /// </summary>
         public void Close()
         {
             Speech.StopSpeech();
-            Speech.UninitializeSpeech();
+            if (SpeechReady)
+            {
+                Speech.UninitializeSpeech();
+            }
         }
     }
 }

@@ -77,7 +77,10 @@ namespace IXVEVO.Visuals
             }
             foreach (string file in Files)
             {
-                if (!DatabaseUpdateWorker.DBGetAssociatedTags(file).Contains(tag) && Write(() => ImageTagging.AddTag(file, tag)) && TagSelector != null)
+                // The file's own keywords: the database follows them only once 002 has seen the change.
+                string[] tags = null;
+                if (Write(() => tags = ImageTagging.GetTags(file) ?? new string[0]) && !tags.Contains(tag)
+                    && Write(() => ImageTagging.AddTag(file, tag)) && TagSelector != null)
                 {
                     TagSelector.AddTaggedPicture(tag, file);
                 }
