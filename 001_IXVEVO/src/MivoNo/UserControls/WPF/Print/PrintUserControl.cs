@@ -98,6 +98,9 @@ namespace MivoNo.UserControls.WPF.Print {
             this.btnPrevious.Click -= new RoutedEventHandler(btnPrevious_Click);
             this.btnNextPage.Click -= new RoutedEventHandler(btnNextPage_Click);
             this.btnPreviousPage.Click -= new RoutedEventHandler(btnPreviousPage_Click);
+            // A closed screen's bindings stay live until cleared; the next screen's previews are
+            // elements that only one list may hold.
+            this.grdMainContainer.DataContext = null;
         }
 
         void PrintUserControl_Loaded(object sender, RoutedEventArgs e)

@@ -521,8 +521,10 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 			// Orientation is always overwritten, and portrait is used whenever the landscape flag
 			// is off.
 			printTicket.PageOrientation = nativePrintSupport.IsOrientationLandscape ? PageOrientation.Landscape : PageOrientation.Portrait;
-			// The sides follow the two-sided choice and the orientation, as in the saved preferences.
-			printTicket.Duplexing = ConvertToPrintingPreference().Duplexing;
+			// Two-sided binds as NativePrintSupport.IsOrientationPortrait does: portrait on the long
+			// edge, landscape on the short edge.
+			printTicket.Duplexing = !nativePrintSupport.IsPrintingDuplex ? Duplexing.OneSided
+				: nativePrintSupport.IsOrientationPortrait ? Duplexing.TwoSidedLongEdge : Duplexing.TwoSidedShortEdge;
 
 			return printTicket;
 		}
