@@ -74,7 +74,9 @@ namespace IXVEVO.Helpers
         private void Target_StylusDown(object sender, StylusDownEventArgs e)
         {
             // Captured, as the mouse is, so a lift over another element still ends the contact.
-            e.StylusDevice.Capture(Target);
+            // The capture goes to the element under the contact, inside the target: its moves and
+            // lift still bubble here, and the mouse down promoted from it still reaches it.
+            e.StylusDevice.Capture((IInputElement)e.OriginalSource);
             Down(e.StylusDevice.Id, e.GetPosition(Target));
         }
 

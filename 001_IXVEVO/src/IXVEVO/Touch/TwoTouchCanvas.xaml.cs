@@ -357,17 +357,13 @@ namespace IXVEVO.Touch
             }
             else
             {
-                // Either finger may rest outside any item; the lookup then returns null and that
-                // move is skipped.
+                // Only the finger that moved has changed, so only its item moves. It may rest
+                // outside any item; the lookup then returns null and that move is skipped.
                 try
                 {
-                    mc1 = FindManipulableParent((FrameworkElement)e.FirstPoint.SourceElement);
-                    mc1.ScaledX += e.FirstPoint.PositionChanged.X;
-                    mc1.ScaledY += e.FirstPoint.PositionChanged.Y;
-
-                    mc1 = FindManipulableParent((FrameworkElement)e.SecondPoint.SourceElement);
-                    mc1.ScaledX += e.SecondPoint.PositionChanged.X;
-                    mc1.ScaledY += e.SecondPoint.PositionChanged.Y;
+                    mc1 = FindManipulableParent((FrameworkElement)e.SenderPoint.SourceElement);
+                    mc1.ScaledX += e.SenderPoint.PositionChanged.X;
+                    mc1.ScaledY += e.SenderPoint.PositionChanged.Y;
                 }
                 catch
                 {
