@@ -178,9 +178,12 @@ namespace IXVEVO.Helpers
             bmi.DecodePixelHeight = 100;
             bmi.EndInit();
 
-            // The base64 text is built from the bytes in StreamSource, which are the bytes read
-            // from the file.
-            byte[] imageBuffer = ((MemoryStream)bmi.StreamSource).ToArray();
+            // The base64 text is built from the decoded 100 by 100 image, encoded as a JPEG.
+            JpegBitmapEncoder encoder = new JpegBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bmi));
+            MemoryStream thumbnail = new MemoryStream();
+            encoder.Save(thumbnail);
+            byte[] imageBuffer = thumbnail.ToArray();
             string serializedData = Convert.ToBase64String(imageBuffer);
 
             return serializedData;

@@ -31,17 +31,19 @@ namespace IXVEVO.Helpers
         {
             // The stream is closed before meta is read. With BitmapCacheOption.Default this relies
             // on the metadata already being available after the decode.
-            Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read);
-            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
-            stream.Close();
+            using (Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read))
+            {
+                BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
+                stream.Close();
 
-            if (meta != null && meta.Keywords != null)
-                return meta.Keywords.ToArray<string>();
+                if (meta != null && meta.Keywords != null)
+                    return meta.Keywords.ToArray<string>();
 
-            // Returns null, not an empty array, when there are no keywords.
-            return null;
+                // Returns null, not an empty array, when there are no keywords.
+                return null;
+            }
         }
 
         /// <summary>
@@ -52,18 +54,20 @@ namespace IXVEVO.Helpers
         /// <returns>the tags joined by the separator - empty if no tags exist</returns>
         public static string GetTags(string filename, string separator)
         {
-            Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read);
-            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
-            stream.Close();
+            using (Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read))
+            {
+                BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
+                stream.Close();
 
-            if (meta != null && meta.Keywords != null)
-                return string.Join(separator, meta.Keywords.ToArray<string>());
+                if (meta != null && meta.Keywords != null)
+                    return string.Join(separator, meta.Keywords.ToArray<string>());
 
-            // Unlike the array overload, returns an empty string when there are no keywords. For
-            // example, keywords {"a","b"} with separator ", " give "a, b".
-            return string.Empty;
+                // Unlike the array overload, returns an empty string when there are no keywords. For
+                // example, keywords {"a","b"} with separator ", " give "a, b".
+                return string.Empty;
+            }
         }
 
         /// <summary>
@@ -72,15 +76,17 @@ namespace IXVEVO.Helpers
         /// </summary>
         public static DateTime GetDateTaken(string filename)
         {
-            Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read);
-            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
-            stream.Close();
+            using (Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read))
+            {
+                BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
+                stream.Close();
 
-            if(meta != null && meta.DateTaken != null)
-            return DateTime.Parse(meta.DateTaken);
-            return File.GetCreationTime(filename);
+                if(meta != null && meta.DateTaken != null)
+                return DateTime.Parse(meta.DateTaken);
+                return File.GetCreationTime(filename);
+            }
         }
 
 
@@ -96,43 +102,45 @@ namespace IXVEVO.Helpers
             // string, so a ';' inside a tag would look like two tags. This method does not check
             // for duplicates, so an existing tag is added again.
             tag = tag.Replace(";", "");
-            Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.ReadWrite);
-            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
-            InPlaceBitmapMetadataWriter writer = frame.CreateInPlaceBitmapMetadataWriter();
-            string[] allTags;
-
-            if (meta.Keywords != null)
+            using (Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.ReadWrite))
             {
-                // Copies the existing keywords and adds the new tag last. For example, 3 tags give
-                // an array of 4 with the new tag at index 3.
-                allTags = new string[meta.Keywords.Count + 1];
-                int i = 0;
-                foreach (string t in meta.Keywords)
+                BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
+                InPlaceBitmapMetadataWriter writer = frame.CreateInPlaceBitmapMetadataWriter();
+                string[] allTags;
+
+                if (meta != null && meta.Keywords != null)
                 {
-                    allTags[i] = t;
-                    i++;
+                    // Copies the existing keywords and adds the new tag last. For example, 3 tags give
+                    // an array of 4 with the new tag at index 3.
+                    allTags = new string[meta.Keywords.Count + 1];
+                    int i = 0;
+                    foreach (string t in meta.Keywords)
+                    {
+                        allTags[i] = t;
+                        i++;
+                    }
+                    allTags[i] = tag;
+                    writer.SetQuery(PROPERTY_ID, allTags);
                 }
-                allTags[i] = tag;
-                writer.SetQuery(PROPERTY_ID, allTags);
-            }
-            else
-            {
-                allTags = new string[1];
-                allTags[0] = tag;
-                writer.SetQuery(PROPERTY_ID, allTags);
-            }
+                else
+                {
+                    allTags = new string[1];
+                    allTags[0] = tag;
+                    writer.SetQuery(PROPERTY_ID, allTags);
+                }
 
-            // TrySave fails when the new metadata won't fit in the file's existing space. The
-            // stream must be closed first, because the fallback reopens and replaces the same
-            // file.
-            if (!writer.TrySave())
-            {
+                // TrySave fails when the new metadata won't fit in the file's existing space. The
+                // stream must be closed first, because the fallback reopens and replaces the same
+                // file.
+                if (!writer.TrySave())
+                {
+                    stream.Close();
+                    SetUpMetadataOnImage(filename, allTags);
+                }
                 stream.Close();
-                SetUpMetadataOnImage(filename, allTags);
             }
-            stream.Close();
         }
 
         /// <summary>
@@ -146,18 +154,20 @@ namespace IXVEVO.Helpers
             int i;
             for (i = 0; i < tags.Length; i++)
                 tags[i] = tags[i].Replace(";", "");
-            Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.ReadWrite);
-            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
-            InPlaceBitmapMetadataWriter writer = frame.CreateInPlaceBitmapMetadataWriter();
-            writer.SetQuery(PROPERTY_ID, tags);
-            if (!writer.TrySave())
+            using (Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.ReadWrite))
             {
+                BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
+                InPlaceBitmapMetadataWriter writer = frame.CreateInPlaceBitmapMetadataWriter();
+                writer.SetQuery(PROPERTY_ID, tags);
+                if (!writer.TrySave())
+                {
+                    stream.Close();
+                    SetUpMetadataOnImage(filename, tags);
+                }
                 stream.Close();
-                SetUpMetadataOnImage(filename, tags);
             }
-            stream.Close();
         }
 
         /// <summary>
@@ -167,31 +177,33 @@ namespace IXVEVO.Helpers
         /// <param name="tag">tag to be removed</param>
         public static void RemoveTag(string filename, string tag)
         {
-            Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read);
-            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
-            stream.Close();
-
-            if (meta != null && meta.Keywords != null)
+            using (Stream stream = File.Open(filename, FileMode.Open, System.IO.FileAccess.Read))
             {
-                // Only the first match is removed. If the tag is missing, nothing is written.
-                int i = meta.Keywords.IndexOf(tag);
+                BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata meta = (BitmapMetadata)frame.Metadata;
+                stream.Close();
 
-                if (i >= 0)
+                if (meta != null && meta.Keywords != null)
                 {
-                    string[] tags = meta.Keywords.ToArray<string>();
-                    // Builds a copy that skips index i. For example, tags [a,b,c] with i=1 give
-                    // [a,c].
-                    string[] finTags = new string[tags.Length - 1];
-                    for (int p = 0; p < tags.Length; p++)
+                    // Only the first match is removed. If the tag is missing, nothing is written.
+                    int i = meta.Keywords.IndexOf(tag);
+
+                    if (i >= 0)
                     {
-                        if (p < i)
-                            finTags[p] = tags[p];
-                        else if (p > i)
-                            finTags[p - 1] = tags[p];
+                        string[] tags = meta.Keywords.ToArray<string>();
+                        // Builds a copy that skips index i. For example, tags [a,b,c] with i=1 give
+                        // [a,c].
+                        string[] finTags = new string[tags.Length - 1];
+                        for (int p = 0; p < tags.Length; p++)
+                        {
+                            if (p < i)
+                                finTags[p] = tags[p];
+                            else if (p > i)
+                                finTags[p - 1] = tags[p];
+                        }
+                        SetTags(filename, finTags);
                     }
-                    SetTags(filename, finTags);
                 }
             }
         }

@@ -144,15 +144,16 @@ namespace IXVEVO.Visuals
         {
             Thread tempLoadThread = new Thread(() =>
              {
-                if(files.Length>0 && files[0].Length>0)
+                if(files.Length>0 && !string.IsNullOrEmpty(files[0]))
                     try
                     {
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[0], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
                             // The null check keeps an image that is already shown, so a second
-                            // load running at the same time cannot replace it.
-                            if (PrevImg1.Source == null)
+                            // load running at the same time cannot replace it; a virtualized icon
+                            // takes none.
+                            if (PrevImg1.Source == null && !_virtualized)
                             {
                                 PrevImg1.Source = target;
                                 RectBack1.Opacity = 1;
@@ -164,13 +165,13 @@ namespace IXVEVO.Visuals
                     }
                 // The second file goes to PrevImg3 and the third file to PrevImg2. This sets which
                 // border each file appears in.
-                if (files.Length > 1 && files[1].Length > 0)
+                if (files.Length > 1 && !string.IsNullOrEmpty(files[1]))
                     try
                     {
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[1], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
-                            if (PrevImg3.Source == null)
+                            if (PrevImg3.Source == null && !_virtualized)
                             {
                                 PrevImg3.Source = target;
                                 RectBack3.Opacity = 1;
@@ -180,13 +181,13 @@ namespace IXVEVO.Visuals
                     catch
                     {
                     }
-                if (files.Length > 2 && files[2].Length > 0)
+                if (files.Length > 2 && !string.IsNullOrEmpty(files[2]))
                     try
                     {
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[2], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
-                            if (PrevImg2.Source == null)
+                            if (PrevImg2.Source == null && !_virtualized)
                             {
                                 PrevImg2.Source = target;
                                 RectBack2.Opacity = 1;
@@ -196,13 +197,13 @@ namespace IXVEVO.Visuals
                     catch
                     {
                     }
-                if (files.Length > 3 && files[3].Length > 0)
+                if (files.Length > 3 && !string.IsNullOrEmpty(files[3]))
                     try
                     {
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[3], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
-                            if (PrevImg4.Source == null)
+                            if (PrevImg4.Source == null && !_virtualized)
                             {
                                 PrevImg4.Source = target;
                                 RectBack4.Opacity = 1;

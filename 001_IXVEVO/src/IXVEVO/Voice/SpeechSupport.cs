@@ -44,13 +44,13 @@ namespace IXVEVO.Voice
                         try
                         {
                             SpeechEngine.RecognizeAsync(RecognizeMode.Multiple);
+                            // Set by the worker thread once the start call succeeded, so a
+                            // StopSpeech right after StartSpeech may still see false.
+                            bStatus = true;
                         }
                         catch
                         {
                         }
-                        // Set by the worker thread even when the start call failed, so a
-                        // StopSpeech right after StartSpeech may still see false.
-                        bStatus = true;
                     })).Start();
                 }
                 catch (InvalidOperationException)                
@@ -102,6 +102,12 @@ namespace IXVEVO.Voice
                 }
                 catch(Exception ex)
                 {
+                    // An engine without its input is not kept, so a later call can try again.
+                    if (SpeechEngine != null)
+                    {
+                        SpeechEngine.Dispose();
+                    }
+                    SpeechEngine = null;
                     return false;
                 }
             }
@@ -183,7 +189,8 @@ namespace IXVEVO.Voice
                     GrammarBuilder gb = new GrammarBuilder(new Choices(wordsList.ToArray()));
                     gr = new Grammar(gb);
 
-                    if (gr.Loaded == true)
+                    // The grammars of an earlier update are unloaded before the new one loads.
+                    if (SpeechEngine.Grammars.Count > 0)
                         SpeechEngine.UnloadAllGrammars();
 
                     gr.Enabled = true;

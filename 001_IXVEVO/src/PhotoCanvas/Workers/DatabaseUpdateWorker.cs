@@ -60,7 +60,8 @@ namespace PhotoCanvas.Workers
 
             if (numUpdaters == 0)
             {
-                Process extProc = Process.Start(Environment.CurrentDirectory + "\\" + UPDATE_EXE + ".exe");
+                // The updater lies beside this program, whatever folder it was started from.
+                Process extProc = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, UPDATE_EXE + ".exe"));
                 extProc.PriorityClass = ProcessPriorityClass.BelowNormal;
             }
         }
@@ -84,14 +85,20 @@ namespace PhotoCanvas.Workers
             OleDbCommand DBCommand = new OleDbCommand(
                 "SELECT Directory,Filename FROM Images;",
                 DBConnection);
-            DBReader = DBCommand.ExecuteReader();
-
-            while (DBReader.Read())
+            try
             {
-                results.Add(DBReader["Directory"] + @"\" + DBReader["Filename"]);
+                DBReader = DBCommand.ExecuteReader();
+
+                while (DBReader.Read())
+                {
+                    results.Add(DBReader["Directory"] + @"\" + DBReader["Filename"]);
+                }
+                DBReader.Close();
             }
-            DBReader.Close();
-            DBDisconnect(DBConnection);
+            finally
+            {
+                DBDisconnect(DBConnection);
+            }
             return (string[]) results.ToArray(typeof (string));
         }
 
@@ -213,9 +220,10 @@ namespace PhotoCanvas.Workers
         /// <returns>True if any items in dir have been updated/created since lastscan</returns>
         internal static bool DBTagHasRecentlyChanged(string tag)
         {
+            OleDbConnection DBConnection = null;
             try
             {
-                OleDbConnection DBConnection = DBConnect();
+                DBConnection = DBConnect();
                 if (DBConnection == null)
                 {
                     return false;
@@ -250,7 +258,9 @@ namespace PhotoCanvas.Workers
             }
             catch
             {
-                return DBTagHasRecentlyChanged(tag);
+                // A failed query counts as no change; its connection is closed.
+                DBDisconnect(DBConnection);
+                return false;
             }
         }
 
@@ -321,7 +331,7 @@ namespace PhotoCanvas.Workers
             for (int i = 0; i < count && i < filepaths.Length; i++)
             {
                 Random rand = new Random((int)(DateTime.Now.Ticks * i));
-                results[i] = filepaths[rand.Next(filepaths.Length - 1)];
+                results[i] = filepaths[rand.Next(filepaths.Length)];
             }
             return results;
         }
@@ -507,6 +517,7 @@ namespace PhotoCanvas.Workers
         {
             return tag.Replace("\"", "\"\"").
                 Replace("[", "[[]").
+                Replace("_", "[_]").
                 Replace("^", "[^]").
                 Replace("#", "[#]").
                 Replace("%", "[%]").

@@ -20,14 +20,31 @@ namespace hp.Win32
             EnabledPopup = 6,
         }
 
+        /// <summary>
+        /// Win32 POINT and RECT, laid out as the native 32-bit integers.
+        /// </summary>
+        public struct NativePoint
+        {
+            public int X;
+            public int Y;
+        }
+
+        public struct NativeRect
+        {
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
+        }
+
         public struct WindowPlacement
         {
             public int Length;
             public int Flags;
             public int ShowCmd;
-            public Point MinPosition;
-            public Point MaxPosition;
-            public Rect NormalPosition;
+            public NativePoint MinPosition;
+            public NativePoint MaxPosition;
+            public NativeRect NormalPosition;
         }
 
         [DllImport("user32.dll", EntryPoint = "GetWindowPlacement")]
@@ -58,6 +75,6 @@ namespace hp.Win32
 
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         public static extern bool GetWindowRect(IntPtr hWnd,
-           out Rect lpRect);
+           out NativeRect lpRect);
     }
 }

@@ -165,9 +165,12 @@ namespace IXVEVO.Helpers
 
       bi.EndInit();
 
-      // StreamSource is the stream passed in above, so these bytes are the original file, not the
-      // decoded thumbnail.
-      var myMemoryStream = bi.StreamSource as MemoryStream;
+      // The decoded thumbnail is encoded as a JPEG; these bytes are that thumbnail, not the
+      // original file.
+      var encoder = new JpegBitmapEncoder();
+      encoder.Frames.Add(BitmapFrame.Create(bi));
+      var myMemoryStream = new MemoryStream();
+      encoder.Save(myMemoryStream);
       var imageBytesThumb = myMemoryStream.ToArray();
       return Convert.ToBase64String(imageBytesThumb);
     }

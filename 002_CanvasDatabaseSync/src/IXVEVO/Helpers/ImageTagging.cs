@@ -15,25 +15,27 @@ namespace IXVEVO.Helpers
         /// </summary>
         public static string[] GetTags(string filename)
         {
-            Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.Read);
-            BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata metaData = (BitmapMetadata)frame.Metadata;
-            imageStreamSource.Close();
-
-            try
+            using (Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.Read))
             {
-                if (metaData != null && metaData.Keywords != null)
+                BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata metaData = (BitmapMetadata)frame.Metadata;
+                imageStreamSource.Close();
+
+                try
                 {
-                    return metaData.Keywords.ToArray();
+                    if (metaData != null && metaData.Keywords != null)
+                    {
+                        return metaData.Keywords.ToArray();
+                    }
                 }
-            }
-            catch(NotSupportedException)
-            {
-                // not supported
-            }
+                catch(NotSupportedException)
+                {
+                    // not supported
+                }
 
-            return null;
+                return null;
+            }
         }
 
         /// <summary>
@@ -44,15 +46,17 @@ namespace IXVEVO.Helpers
         {
             try
             {
-                Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.Read);
-                BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
-                BitmapFrame frame = decoder.Frames[0];
-                BitmapMetadata metaData = (BitmapMetadata) frame.Metadata;
-                imageStreamSource.Close();
-
-                if (metaData != null && metaData.Keywords != null)
+                using (Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.Read))
                 {
-                    return string.Join(separator, metaData.Keywords.ToArray()); 
+                    BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                    BitmapFrame frame = decoder.Frames[0];
+                    BitmapMetadata metaData = (BitmapMetadata) frame.Metadata;
+                    imageStreamSource.Close();
+
+                    if (metaData != null && metaData.Keywords != null)
+                    {
+                        return string.Join(separator, metaData.Keywords.ToArray()); 
+                    }
                 }
             }
             catch(NotSupportedException)
@@ -67,21 +71,27 @@ namespace IXVEVO.Helpers
         {
             try
             {
-                Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.Read);
-                BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
-                BitmapFrame frame = decoder.Frames[0];
-                BitmapMetadata metaData = (BitmapMetadata) frame.Metadata;
-                imageStreamSource.Close();
-
-                if (metaData != null && metaData.DateTaken != null)
+                using (Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.Read))
                 {
-                    // DateTaken is parsed with the current culture, so the result depends on the
-                    // machine's date format.
-                    return DateTime.Parse(metaData.DateTaken);
+                    BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                    BitmapFrame frame = decoder.Frames[0];
+                    BitmapMetadata metaData = (BitmapMetadata) frame.Metadata;
+                    imageStreamSource.Close();
+
+                    if (metaData != null && metaData.DateTaken != null)
+                    {
+                        // DateTaken is parsed with the current culture, so the result depends on the
+                        // machine's date format.
+                        return DateTime.Parse(metaData.DateTaken);
+                    }
                 }
             }
             catch(NotSupportedException)
             {
+            }
+            catch(FormatException)
+            {
+                // a corrupt file, or a DateTaken that does not parse
             }
 
             // set up to the date the file was created if DateTaken was not supported
@@ -94,44 +104,46 @@ namespace IXVEVO.Helpers
             // so a ";" inside a tag would split it into two.
             tag = tag.Replace(";", "");
 
-            Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.ReadWrite);
-            BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata metaData = frame.Metadata as BitmapMetadata;
-            InPlaceBitmapMetadataWriter inplaceWriter = frame.CreateInPlaceBitmapMetadataWriter();
+            using (Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.ReadWrite))
+            {
+                BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata metaData = frame.Metadata as BitmapMetadata;
+                InPlaceBitmapMetadataWriter inplaceWriter = frame.CreateInPlaceBitmapMetadataWriter();
 
-            string[] tags;
-            if (metaData.Keywords != null)
-            {
-                // Existing keywords are copied and the new tag appended at the end; e.g. two
-                // keywords give an array of 3 with the tag at index 2. Duplicates are not checked,
-                // so adding an existing tag stores it twice.
-                tags = new string[metaData.Keywords.Count + 1];
-                int i = 0;
-                foreach (string t in metaData.Keywords)
+                string[] tags;
+                if (metaData != null && metaData.Keywords != null)
                 {
-                    tags[i] = t;
-                    i++;
+                    // Existing keywords are copied and the new tag appended at the end; e.g. two
+                    // keywords give an array of 3 with the tag at index 2. Duplicates are not checked,
+                    // so adding an existing tag stores it twice.
+                    tags = new string[metaData.Keywords.Count + 1];
+                    int i = 0;
+                    foreach (string t in metaData.Keywords)
+                    {
+                        tags[i] = t;
+                        i++;
+                    }
+                    tags[i] = tag;
+                    inplaceWriter.SetQuery(PROPERTY_ID, tags);
+                } else
+                {
+                    tags = new string[1];
+                    tags[0] = tag;
+                    inplaceWriter.SetQuery(PROPERTY_ID, tags);
                 }
-                tags[i] = tag;
-                inplaceWriter.SetQuery(PROPERTY_ID, tags);
-            } else
-            {
-                tags = new string[1];
-                tags[0] = tag;
-                inplaceWriter.SetQuery(PROPERTY_ID, tags);
-            }
            
-            // TrySave returns false when the new keywords do not fit in the space already in the
-            // file; the stream is closed first so SetUpMetadataOnImage can reopen and later
-            // replace the file.
-            if (!inplaceWriter.TrySave())
-            {
-                imageStreamSource.Close();
-                SetUpMetadataOnImage(filename, tags);
-            }
+                // TrySave returns false when the new keywords do not fit in the space already in the
+                // file; the stream is closed first so SetUpMetadataOnImage can reopen and later
+                // replace the file.
+                if (!inplaceWriter.TrySave())
+                {
+                    imageStreamSource.Close();
+                    SetUpMetadataOnImage(filename, tags);
+                }
             
-            imageStreamSource.Close();
+                imageStreamSource.Close();
+            }
         }
 
         public static void SetTags(string filename, string[] tags)
@@ -143,19 +155,21 @@ namespace IXVEVO.Helpers
                 tags[i] = tags[i].Replace(";", "");
             }
 
-            Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.ReadWrite);
-            BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
-            BitmapFrame frame = decoder.Frames[0];
-            BitmapMetadata metaData = (BitmapMetadata)frame.Metadata;
-            InPlaceBitmapMetadataWriter inplaceWriter = frame.CreateInPlaceBitmapMetadataWriter();
-
-            inplaceWriter.SetQuery(PROPERTY_ID, tags);
-            if (!inplaceWriter.TrySave())
+            using (Stream imageStreamSource = File.Open(filename, FileMode.Open, FileAccess.ReadWrite))
             {
+                BitmapDecoder decoder = BitmapDecoder.Create(imageStreamSource, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                BitmapFrame frame = decoder.Frames[0];
+                BitmapMetadata metaData = (BitmapMetadata)frame.Metadata;
+                InPlaceBitmapMetadataWriter inplaceWriter = frame.CreateInPlaceBitmapMetadataWriter();
+
+                inplaceWriter.SetQuery(PROPERTY_ID, tags);
+                if (!inplaceWriter.TrySave())
+                {
+                    imageStreamSource.Close();
+                    SetUpMetadataOnImage(filename, tags);
+                }
                 imageStreamSource.Close();
-                SetUpMetadataOnImage(filename, tags);
             }
-            imageStreamSource.Close();
         }
 
         private static void SetUpMetadataOnImage(string filename, string[] tags)

@@ -243,6 +243,12 @@ namespace hp.BRANEREX.UI.Controls
                                 CompositionTarget.Rendering -= this.CompositionTarget_RenderingHandler;
                             }
                         }
+                        else
+                        {
+                            // Nothing to glide, as after a plain click: the handler is detached.
+                            this._handlerAssigned = false;
+                            CompositionTarget.Rendering -= this.CompositionTarget_RenderingHandler;
+                        }
                         break;
                     case Orientation.Vertical:
                         if (this.TargetOffset.Y != 0)
@@ -256,6 +262,12 @@ namespace hp.BRANEREX.UI.Controls
                                 this._handlerAssigned = false;
                                 CompositionTarget.Rendering -= this.CompositionTarget_RenderingHandler;
                             }
+                        }
+                        else
+                        {
+                            // Nothing to glide, as after a plain click: the handler is detached.
+                            this._handlerAssigned = false;
+                            CompositionTarget.Rendering -= this.CompositionTarget_RenderingHandler;
                         }
                         break;
                 }
@@ -371,8 +383,8 @@ namespace hp.BRANEREX.UI.Controls
 
         /// <summary>
         /// Forward steps from SelectedIndex to TrueIndex, wrapping past the end. Count 5,
-        /// SelectedIndex 3, TrueIndex 1 gives 3 (3, 4, 0, 1). Both must lie in 0..Count-1, or the
-        /// loop never ends.
+        /// SelectedIndex 3, TrueIndex 1 gives 3 (3, 4, 0, 1). A SelectedIndex at or past the end
+        /// wraps to 0 on its first step.
         /// </summary>
         private int ComputeVritualIndex(int TrueIndex)
         {
@@ -381,7 +393,7 @@ namespace hp.BRANEREX.UI.Controls
             while (pSelectedIndex != TrueIndex)
             {
                 vritualIndex++;
-                if (pSelectedIndex == InternalChildren.Count - 1)
+                if (pSelectedIndex >= InternalChildren.Count - 1)
                 {
                     pSelectedIndex = 0;
                 }
@@ -403,7 +415,7 @@ namespace hp.BRANEREX.UI.Controls
             while (pSelectedIndex != trueIndex)
             {
                 vritualIndex++;
-                if (pSelectedIndex == InternalChildren.Count - 1)
+                if (pSelectedIndex >= InternalChildren.Count - 1)
                 {
                     pSelectedIndex = 0;
                 }
@@ -674,9 +686,12 @@ namespace hp.BRANEREX.UI.Controls
 
             var oldValue = (int)e.OldValue;
             var newValue = (int)e.NewValue;
+            // The flag marks one internal assignment, so it is cleared as that change arrives.
+            bool isInternal = pStackPanel._internal;
+            pStackPanel._internal = false;
             // A selection set from outside while wrapped becomes a glide. This is skipped when not
             // wrapping, on the first assignment from -1, and for changes made by scrolling.
-            if (pStackPanel._wrapIndex > -1 && oldValue != -1 && oldValue != newValue && !pStackPanel._internal)
+            if (pStackPanel._wrapIndex > -1 && oldValue != -1 && oldValue != newValue && !isInternal)
             {
                 //Vritualize the selected index
                 int vdiff = pStackPanel.ComputeVritualIndex(oldValue, newValue);

@@ -202,6 +202,8 @@ namespace hp.BRANEREX.UI.Controls
         {
             this._userInputType = userInputType;
             SelectedIndex = value;
+            // Setting the same index fires no change, so the input type is cleared here too.
+            this._userInputType = UserInputType.Undefined;
         }
 
 
@@ -223,7 +225,10 @@ namespace hp.BRANEREX.UI.Controls
                 }
                 else
                 {
-                    container = ((FrameworkElement)e.OriginalSource).TemplatedParent;
+                    // A press on a text run inside an item template hits a content element.
+                    container = e.OriginalSource is FrameworkContentElement
+                        ? ((FrameworkContentElement)e.OriginalSource).TemplatedParent
+                        : ((FrameworkElement)e.OriginalSource).TemplatedParent;
                     if (container != null && container.GetType() == typeof(ContentPresenter))
                     {
                         _potentialSelectedItem = ((ContentPresenter)container).Content;
@@ -243,7 +248,9 @@ namespace hp.BRANEREX.UI.Controls
             _moved = false;
 
             // Pointer travel is polled once per rendered frame while the button is down instead of
-            // through mouse-move events; the handler is removed again on button-up.
+            // through mouse-move events; the handler is removed again on button-up, or once the
+            // button is found up after a release outside the control.
+            CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
             CompositionTarget.Rendering += CompositionTarget_RenderingHandler;
         }
 
@@ -268,8 +275,8 @@ namespace hp.BRANEREX.UI.Controls
                     exx.Source = this;
 
                     this.RaiseEvent(exx);
-                    // Setting the same index does not fire the change callback, so _userInputType
-                    // can stay set until the next real change.
+                    // Setting the same index does not fire the change callback; the input type is
+                    // cleared all the same.
                     SetSelectedIndex(index, UserInputType.MouseLeftButtonUp);
                 }
             }
@@ -297,6 +304,10 @@ namespace hp.BRANEREX.UI.Controls
             if (Math.Abs((double)diff.X) > MovementThreshold || Math.Abs((double)diff.Y) > MovementThreshold)
             {
                 _moved = true;
+            }
+            if (Mouse.LeftButton == MouseButtonState.Released)
+            {
+                CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
             }
         }
 

@@ -476,6 +476,7 @@ namespace hp.BRANEREX.UI.Controls
             }
 
             _totalItemExtent = 0;
+            _dimensionExtent = 0;
 
             // With no children, the offsets reset so that an emptied list does not keep a stale
             // scroll position.
@@ -487,8 +488,8 @@ namespace hp.BRANEREX.UI.Controls
                 item.Measure(availableSize);
 
                 // Children with a stored location count toward the cross-axis size only if they
-                // overlap the available area, so off-screen items do not widen the panel. Every
-                // item still counts toward the total extent.
+                // overlap the available area where they are scrolled to, so off-screen items do
+                // not widen the panel. Every item still counts toward the total extent.
                 if (item.ReadLocalValue(ChildLocationProperty) != DependencyProperty.UnsetValue)
                 {
                     Point childLoc = (Point)item.ReadLocalValue(ChildLocationProperty);
@@ -497,8 +498,8 @@ namespace hp.BRANEREX.UI.Controls
                     {
                         case Orientation.Horizontal:
                             _totalItemExtent += item.DesiredSize.Width;
-                            if ((childLoc.X + item.DesiredSize.Width > 0) &&
-                                (childLoc.X < availableSize.Width))
+                            if ((LocationOffset + childLoc.X + item.DesiredSize.Width > 0) &&
+                                (LocationOffset + childLoc.X < availableSize.Width))
                             {
                                 if (item.DesiredSize.Height > _dimensionExtent)
                                     _dimensionExtent = item.DesiredSize.Height;
@@ -506,8 +507,8 @@ namespace hp.BRANEREX.UI.Controls
                             break;
                         case Orientation.Vertical:
                             _totalItemExtent += item.DesiredSize.Height;
-                            if ((childLoc.Y + item.DesiredSize.Height > 0) &&
-                                (childLoc.Y < availableSize.Height))
+                            if ((LocationOffset + childLoc.Y + item.DesiredSize.Height > 0) &&
+                                (LocationOffset + childLoc.Y < availableSize.Height))
                             {
                                 if (item.DesiredSize.Width > _dimensionExtent)
                                     _dimensionExtent = item.DesiredSize.Width;
@@ -519,6 +520,9 @@ namespace hp.BRANEREX.UI.Controls
                 }
                 else
                 {
+                    // A child without a stored location, such as one that replaced another, has
+                    // the positions laid out again.
+                    _childLocationInvalidated = true;
                     switch (Orientation)
                     {
                         case Orientation.Horizontal:
@@ -604,11 +608,10 @@ namespace hp.BRANEREX.UI.Controls
                     switch (Orientation)
                     {
                         case Orientation.Horizontal:
-                            // Items entirely outside the panel are skipped, and the test ignores
-                            // LocationOffset. Items skipped in this way keep their previous
-                            // arrangement.
-                            if ((childLoc.X + item.DesiredSize.Width > 0) &&
-                                (childLoc.X < finalSize.Width))
+                            // Items entirely outside the panel where they are scrolled to are
+                            // skipped. Items skipped in this way keep their previous arrangement.
+                            if ((LocationOffset + childLoc.X + item.DesiredSize.Width > 0) &&
+                                (LocationOffset + childLoc.X < finalSize.Width))
                             {
                                 item.Arrange(new Rect(
                                     LocationOffset + childLoc.X,
@@ -619,8 +622,8 @@ namespace hp.BRANEREX.UI.Controls
                             }
                             break;
                         case Orientation.Vertical:
-                            if ((childLoc.Y + item.DesiredSize.Height > 0) &&
-                                (childLoc.Y < finalSize.Height))
+                            if ((LocationOffset + childLoc.Y + item.DesiredSize.Height > 0) &&
+                                (LocationOffset + childLoc.Y < finalSize.Height))
                             {
                                 item.Arrange(new Rect(
                                     childLoc.X, 
@@ -717,13 +720,13 @@ namespace hp.BRANEREX.UI.Controls
         }
 
         /// <summary>
-        /// The result is the sum of the extents plus margins of items 0 through the given index. A
-        /// negative index returns 0.
+        /// The result is the sum of the extents of items 0 through the given index, or through the
+        /// last item when the index is past it. A negative index returns 0.
         /// </summary>
         private double SumDimension(int ItemIndexToSumThrough)
         {
             double sum = 0;
-            for (int i = 0; i <= ItemIndexToSumThrough; i++)
+            for (int i = 0; i <= ItemIndexToSumThrough && i < InternalChildren.Count; i++)
             {
                 switch (Orientation)
                 {
@@ -774,10 +777,10 @@ namespace hp.BRANEREX.UI.Controls
             {
                 case Orientation.Horizontal:
                     // The parent must be a FrameworkElement, or the cast throws.
-                    LocationOffset = _totalItemExtent - ((FrameworkElement)Parent).ActualWidth;
+                    LocationOffset = ((FrameworkElement)Parent).ActualWidth - _totalItemExtent;
                     break;
                 case Orientation.Vertical:
-                    LocationOffset = _totalItemExtent - ((FrameworkElement)Parent).ActualHeight;
+                    LocationOffset = ((FrameworkElement)Parent).ActualHeight - _totalItemExtent;
                     break;
             }
         }

@@ -623,8 +623,8 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
         /// Stored value ends up as the value itself when positive, otherwise 0. CanLoadNext is
         /// false at or past the last index and CanLoadPrevious is false at 0. Example: with 4
         /// pages, setting 3 gives CanLoadNext false, CanLoadPrevious true and counter 4.
-        /// PreviewImageCollection must hold an entry at the stored index, because ElementAt below
-        /// throws otherwise.
+        /// The orientation is read from the PreviewImageCollection entry at the stored index, when
+        /// there is one.
         /// </summary>
         public int CurrentSelectedPreviewImage
         {
@@ -658,9 +658,13 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
                 // The counter is the 1-based page number shown to the user.
                 this.CurrentSelectedpreviewImageCounter = _currentSelectedPreviewImage + 1;
                 // The shown page's IsLandscape drives orientation, so paging through mixed pages
-                // also switches the two-sided edge via IsOrientationPortrait.
-                this.IsOrientationLandscape = PreviewImageCollection.ElementAt(this._currentSelectedPreviewImage).IsLandscape;
-                this.IsOrientationPortrait = !PreviewImageCollection.ElementAt(this._currentSelectedPreviewImage).IsLandscape;
+                // also switches the two-sided edge via IsOrientationPortrait. An empty collection
+                // leaves the orientation as it is.
+                if (this._currentSelectedPreviewImage < PreviewImageCollection.Count)
+                {
+                    this.IsOrientationLandscape = PreviewImageCollection.ElementAt(this._currentSelectedPreviewImage).IsLandscape;
+                    this.IsOrientationPortrait = !PreviewImageCollection.ElementAt(this._currentSelectedPreviewImage).IsLandscape;
+                }
 
             }
         }

@@ -172,9 +172,7 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             }
             printingPreferences.PaperMediaSize = nativePrintSupport.SelectedPageMediaSize;
             
-            // This checks the printer index, not the input bin index; ElementAtOrDefault still
-            // yields the default value for a bin index outside the list.
-            if (nativePrintSupport.InputTrayCollection.Count > 0 && nativePrintSupport.SelectedPrinterIndex != -1)
+            if (nativePrintSupport.InputTrayCollection.Count > 0 && nativePrintSupport.SelectedInputBinIndex != -1)
             {
                 printingPreferences.InputTray = nativePrintSupport.InputTrayCollection.ElementAtOrDefault(nativePrintSupport.SelectedInputBinIndex);
             }
@@ -188,20 +186,20 @@ namespace MivoNo.UserControls.WPF.Print.Classes
                 printingPreferences.PrintQuality = nativePrintSupport.PrintQualityCollection.ElementAtOrDefault(nativePrintSupport.SelectedPrintQualityIndex);
             }
 
-            // In duplex mode the binding edge follows orientation: portrait binds on the short
-            // edge, landscape on the long edge. If neither flag is set, both properties keep their
+            // In duplex mode the binding edge follows orientation: portrait binds on the long
+            // edge, landscape on the short edge. If neither flag is set, both properties keep their
             // defaults.
             if (nativePrintSupport.IsPrintingDuplex)
             {
                 if (nativePrintSupport.IsOrientationPortrait)
                 {
                     printingPreferences.PrintOrientation = PageOrientation.Portrait;
-                    printingPreferences.Duplexing = Duplexing.TwoSidedShortEdge;
+                    printingPreferences.Duplexing = Duplexing.TwoSidedLongEdge;
                 }
                 else if (nativePrintSupport.IsOrientationLandscape)
                 {
                     printingPreferences.PrintOrientation = PageOrientation.Landscape;
-                    printingPreferences.Duplexing = Duplexing.TwoSidedLongEdge;
+                    printingPreferences.Duplexing = Duplexing.TwoSidedShortEdge;
                 }
             }
             else
@@ -602,11 +600,11 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 
                 //Create an attribute node for the paper size's width.
                 XmlAttribute attrWidth = xmlDocument.CreateAttribute("Width");
-                attrWidth.Value = paperSize.Width.Value.ToString();
+                attrWidth.Value = paperSize.Width.Value.ToString(CultureInfo.InvariantCulture);
 
                 //Create an attribute node for the paper size's height.
                 XmlAttribute attrHeight = xmlDocument.CreateAttribute("Height");
-                attrHeight.Value = paperSize.Height.Value.ToString();
+                attrHeight.Value = paperSize.Height.Value.ToString(CultureInfo.InvariantCulture);
 
                 //Create an xml element for the paper size
                 XmlElement paperSizeElement = xmlDocument.CreateElement("PaperSize");

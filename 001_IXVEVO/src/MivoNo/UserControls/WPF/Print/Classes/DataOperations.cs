@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.Printing;
 using System.Windows;
@@ -269,6 +270,11 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 		{
 			List<PageMediaSize> paperSizeCollection = new List<PageMediaSize>();
 			
+			// A document left without a root by a failed load gives the built-in list.
+			if (xmlDocument.DocumentElement == null)
+			{
+				return new List<PageMediaSize>(preferredPaperSizeCollection);
+			}
 			// If the section is absent, as in files written without it, it is rebuilt from the
 			// built-in list, saved, and read back.
 			XmlElement preferredPaperSizesElement = (xmlDocument.DocumentElement.SelectSingleNode("/DataRoot/PreferredPaperSizes") as XmlElement);
@@ -301,6 +307,10 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 		internal List<PageMediaSize> GetNorthAmericaPaperSizes()
 		{
 			List<PageMediaSize> paperSizeCollection = new List<PageMediaSize>();
+			if (xmlDocument.DocumentElement == null)
+			{
+				return paperSizeCollection;
+			}
 
 			XmlElement northAmericanPaperSizesElement = (xmlDocument.DocumentElement.SelectSingleNode("/DataRoot/NorthAmericanPaperSizes") as XmlElement);
 			if (northAmericanPaperSizesElement != null)
@@ -327,8 +337,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 
 		/// <summary>
 		/// Entries with non-numeric or non-positive sizes, or names that are not PageMediaSizeName
-		/// values, are skipped one by one without failing the whole list. Number parsing follows
-		/// the current culture.
+		/// values, are skipped one by one without failing the whole list. Numbers are stored with
+		/// a dot, whatever the current culture.
 		/// </summary>
 		private List<PageMediaSize> GetPaperSizes(XmlNodeList paperSizeList)
 		{
@@ -343,8 +353,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 						string paperWidth = paperSizeElement.GetAttribute("Width");
 						string paperHeight = paperSizeElement.GetAttribute("Height");
 
-						double width = Convert.ToDouble(paperWidth);
-						double height = Convert.ToDouble(paperHeight);
+						double width = Convert.ToDouble(paperWidth, CultureInfo.InvariantCulture);
+						double height = Convert.ToDouble(paperHeight, CultureInfo.InvariantCulture);
 						if ((width <= 0) || (height <= 0))
 						{
 							continue;

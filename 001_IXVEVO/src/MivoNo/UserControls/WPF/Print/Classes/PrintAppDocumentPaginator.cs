@@ -43,17 +43,17 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 
             double scaleX = 1, scaleY = 1;
 
-            // Each axis is scaled only when the document is larger than the page on that axis. For
-            // example, a width of 1000 on an 800-wide page gives scaleX = 1.25; otherwise the
+            // Each axis is shrunk only when the document is larger than the page on that axis. For
+            // example, a width of 1000 on an 800-wide page gives scaleX = 0.8; otherwise the
             // factor stays 1.
             if (flowDocSize.Width > docPaginator.PageSize.Width)
             {
-                scaleX = flowDocSize.Width / docPaginator.PageSize.Width;
+                scaleX = docPaginator.PageSize.Width / flowDocSize.Width;
             }
 
             if (flowDocSize.Height > docPaginator.PageSize.Height)
             {
-                scaleY = flowDocSize.Height / docPaginator.PageSize.Height;
+                scaleY = docPaginator.PageSize.Height / flowDocSize.Height;
             }
 
             ScaleTransform transform = new ScaleTransform(scaleX, scaleY);

@@ -376,9 +376,9 @@ namespace MivoNo.UserControls.WPF.Print.Classes
                 int indexOfPrinter = printerPaperSizes.IndexOf(printerPageMediaSize);
                 foreach (PageMediaSize preferredPapersize in preferredPapersizes)
                 {
-                    // Sizes are matched on the name value alone, without regard to letter case.
-                    // The physical dimensions are not compared.
-                    if (preferredPapersize.PageMediaSizeName.Value.ToString().ToUpperInvariant() == printerPageMediaSize.PageMediaSizeName.Value.ToString().ToUpperInvariant())
+                    // Sizes are matched on the name value alone, without regard to letter case; a
+                    // size without a name matches none. The physical dimensions are not compared.
+                    if (preferredPapersize.PageMediaSizeName.ToString().ToUpperInvariant() == printerPageMediaSize.PageMediaSizeName.ToString().ToUpperInvariant())
                     {
                         // A printer size whose name matches a preferred size is moved to the front
                         // of the copy.
@@ -477,16 +477,30 @@ namespace MivoNo.UserControls.WPF.Print.Classes
         #region Public methods
         internal bool IsNativePrinter(string printQueueName)
         {
-            if (this.localPrinter.GetPrintQueue(printQueueName) != null)
+            try
             {
-                return true;
+                if (this.localPrinter.GetPrintQueue(printQueueName) != null)
+                {
+                    return true;
+                }
+            }
+            catch (PrintSystemException)
+            {
+                // The local print server has no queue of that name.
             }
             return false;
         }
 
         internal PrintQueue GetPrinterByName(string printerName)
         {
-            PrintQueue printQueue = this.localPrinter.GetPrintQueue(printerName);
+            PrintQueue printQueue = null;
+            try
+            {
+                printQueue = this.localPrinter.GetPrintQueue(printerName);
+            }
+            catch (PrintSystemException)
+            {
+            }
             // When no queue has that name, the current default queue is returned instead. That
             // queue is null until GetPrinterEnvironment has chosen a printer.
             if (printQueue == null)

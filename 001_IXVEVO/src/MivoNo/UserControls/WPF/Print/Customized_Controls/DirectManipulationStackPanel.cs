@@ -698,16 +698,16 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                         }
                         else
                         {
+                            // The same scale as horizontally, the average item height.
+                            double ItemHeight = (double) _totalItemExtent / (double) InternalChildren.Count;
+
                             if (LocationOffset >= 0)
                             {
                                 ShowingListBegin = 0;
                             }
                             else
                             {
-                                // Vertically the scale is EdgeItemFadeNumber times the whole list
-                                // length. A 1000 px list with 0.1 needs 100 px of scroll to reach
-                                // 1.
-                                ShowingListBegin = Math.Min(1, (Math.Abs(LocationOffset) / ((EdgeItemFadeNumber) * _totalItemExtent)));
+                                ShowingListBegin = Math.Min(1, (Math.Abs(LocationOffset) / ((EdgeItemFadeNumber) * ItemHeight)));
                             }
 
                             if (LocationOffset <= (DesiredSize.Height - _totalItemExtent))
@@ -716,9 +716,9 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                             }
                             else
                             {
-                                // The far-end value uses the same whole-length scale as the start.
+                                // The far-end value uses the same scale as the start.
                                 ShowingListEnd = Math.Min(1, (LocationOffset - (DesiredSize.Height - _totalItemExtent))
-                                            / (EdgeItemFadeNumber * _totalItemExtent));
+                                            / (EdgeItemFadeNumber * ItemHeight));
                             }
                         }
                         break;
@@ -729,8 +729,9 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
 
 
             /// <summary>
-            /// Returns the length of items 0 through ItemIndexToSumThrough inclusive, margins
-            /// included. An index of -1 returns 0, so it gives the start of item 0.
+            /// Returns the length of items 0 through ItemIndexToSumThrough inclusive; the desired
+            /// sizes already hold the margins. An index of -1 returns 0, so it gives the start of
+            /// item 0.
             /// </summary>
             private double SumDimension(int ItemIndexToSumThrough)
             {
@@ -741,14 +742,10 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                     switch (Orientation)
                     {
                         case Orientation.Horizontal:
-                            totalDimension += ((FrameworkElement)InternalChildren[i]).DesiredSize.Width + 
-                                              ((FrameworkElement) InternalChildren[i]).Margin.Left +
-                                              ((FrameworkElement)InternalChildren[i]).Margin.Right;
+                            totalDimension += ((FrameworkElement)InternalChildren[i]).DesiredSize.Width;
                             break;
                         case Orientation.Vertical:
-                            totalDimension += ((FrameworkElement)InternalChildren[i]).DesiredSize.Height +
-                                              ((FrameworkElement) InternalChildren[i]).Margin.Top +
-                                              ((FrameworkElement)InternalChildren[i]).Margin.Bottom;
+                            totalDimension += ((FrameworkElement)InternalChildren[i]).DesiredSize.Height;
                             break;
                         default:
                             break;
@@ -1023,10 +1020,10 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                 {
                     case Orientation.Horizontal:
                         // Uses the parent's actual size, so the parent must be a FrameworkElement.
-                        LocationOffset = _totalItemExtent - ((FrameworkElement)Parent).ActualWidth;
+                        LocationOffset = ((FrameworkElement)Parent).ActualWidth - _totalItemExtent;
                         break;
                     case Orientation.Vertical:
-                        LocationOffset = _totalItemExtent - ((FrameworkElement)Parent).ActualHeight;
+                        LocationOffset = ((FrameworkElement)Parent).ActualHeight - _totalItemExtent;
                         break;
                     default:
                         break;

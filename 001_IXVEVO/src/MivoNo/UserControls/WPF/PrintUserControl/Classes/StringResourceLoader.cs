@@ -85,6 +85,12 @@ namespace MivoNo.UserControls.WPF.PrintUserControl.Classes
                 {
                     var uriRemote = new Uri(builder.ToString(), UriKind.RelativeOrAbsolute);
                     sri = Application.GetRemoteStream(uriRemote);
+                    // A missing file gives null rather than throwing; the language-only file is
+                    // tried then.
+                    if (sri == null)
+                    {
+                        throw new System.IO.FileNotFoundException(uriRemote.ToString());
+                    }
                     success = true;
                 }
                 catch
@@ -97,7 +103,7 @@ namespace MivoNo.UserControls.WPF.PrintUserControl.Classes
                     {
                         var uriRemote = new Uri(builder.ToString(), UriKind.RelativeOrAbsolute);
                         sri = Application.GetRemoteStream(uriRemote);
-                        success = true;
+                        success = sri != null;
                     }
                     catch
                     {
