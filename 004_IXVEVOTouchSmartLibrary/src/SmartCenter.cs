@@ -401,6 +401,7 @@ namespace IXVEVO.TouchSmart.Library
             // is removed.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
             watcher.Changed -= new System.IO.FileSystemEventHandler(Watcher_Changed);
+            watcher.Dispose();
 
             System.Windows.Interop.HwndSource hwndSource = System.Windows.Interop.HwndSource.FromHwnd(windowHandle);
             // RemoveHook matches by delegate equality, so a fresh delegate for WndProc removes the
@@ -714,14 +715,14 @@ namespace IXVEVO.TouchSmart.Library
                     primaryBackgroundColor
                 );
 
-            // The path is treated as a relative Uri. If constructing the image throws, the radial
+            // The path is a relative or an absolute Uri. If constructing the image throws, the radial
             // gradient is kept as the brush.
             if (backgroundPicturePath != string.Empty)
             {
                 try
                 {
                     ImageBrush imagebrush = new ImageBrush();
-                    imagebrush.ImageSource = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(backgroundPicturePath, System.UriKind.Relative));
+                    imagebrush.ImageSource = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(backgroundPicturePath, System.UriKind.RelativeOrAbsolute));
                     bgbrush = imagebrush;
                 }
                 catch

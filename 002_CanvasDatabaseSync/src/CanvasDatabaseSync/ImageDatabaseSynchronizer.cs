@@ -7,12 +7,14 @@ using System.Data.OleDb;
 using System.Globalization;
 using System.Threading;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace CanvasDatabaseSync
 {
     /// <summary>
     /// Keeps the Images table of the Jet database in step with the Pictures library folders, using
     /// one scan thread per library folder and a FileSystemWatcher per folder for later changes.
+    /// The database methods are synchronized, since those threads share one connection.
     /// </summary>
     class ImageDatabaseSynchronizer
     {
@@ -184,14 +186,16 @@ namespace CanvasDatabaseSync
         }
 
         /// <summary>
-        /// Aborts the scan only while UpdateThread is running; the child scan threads are aborted
-        /// along with it, and the connection is then closed whatever state it was in.
+        /// Aborts the scan while UpdateThread is alive, sleeping or not; the child scan threads are
+        /// aborted along with it, and the connection is then closed whatever state it was in.
         /// </summary>
         public void DBDisconnect()
         {
-            if (UpdateThread.ThreadState == System.Threading.ThreadState.Running)
+            if (UpdateThread.IsAlive)
             {
                 UpdateThread.Abort();
+                // The scan has ended before its child threads are taken off the stack it reads.
+                UpdateThread.Join();
                 while (ChildThreads.Count > 0)
                 {
                     Thread t = ChildThreads.Pop();
@@ -210,6 +214,7 @@ namespace CanvasDatabaseSync
         /// <summary>
         /// Gets all filenames within a directory
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public FileEntry[] DBGetFilesInDirectory(string directory)
         {
             ArrayList output = new ArrayList();
@@ -239,6 +244,7 @@ namespace CanvasDatabaseSync
         /// <summary>
         /// Gets all of the filenames in the database
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public FileEntry[] DBGetAllFiles()
         {
             ArrayList output = new ArrayList();
@@ -262,6 +268,7 @@ namespace CanvasDatabaseSync
             return (FileEntry[])output.ToArray(typeof(FileEntry));
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool DBImageExists(string filepath)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -288,6 +295,7 @@ namespace CanvasDatabaseSync
         /// <summary>
         /// Inserts a new entry into the database with the specified information
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBInsertEntry(string filename, string directory, string tags, DateTime created, DateTime updated)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -321,6 +329,7 @@ namespace CanvasDatabaseSync
         /// <summary>
         /// Inserts a new entry into the database with the specified information
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBInsertEntry(string filename, string directory, string tags, DateTime updated)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -352,6 +361,7 @@ namespace CanvasDatabaseSync
         /// <summary>
         /// Updates the name and path of the entry in the database
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBUpdateEntryNameAndPath(string oldName, string oldDir, string newName, string newDir, DateTime updated)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -374,6 +384,7 @@ namespace CanvasDatabaseSync
             command.ExecuteNonQuery();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBUpdateEntry(int id, string filename, string directory, string tags, DateTime updated)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -397,6 +408,7 @@ namespace CanvasDatabaseSync
             command.ExecuteNonQuery();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBUpdateEntry(string filename, string directory, string tags, DateTime updated)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -419,6 +431,7 @@ namespace CanvasDatabaseSync
             command.ExecuteNonQuery();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBUpdateEntry(string filename, string directory, string tags, DateTime creation, DateTime updated)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -439,6 +452,7 @@ namespace CanvasDatabaseSync
             command.ExecuteNonQuery();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBRenameDirectory(string olddir, string newdir)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -458,6 +472,7 @@ namespace CanvasDatabaseSync
         /// Deletes rows whose file is gone, is hidden, or is outside every watched folder; IDs are
         /// joined as "ID = n OR ..." and sent in batches.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBDeleteNonexistentEntries(string[] watchedFolders)
         {
             FileEntry[] dbEntries = DBGetAllFiles();
@@ -508,6 +523,7 @@ namespace CanvasDatabaseSync
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DeleteEntry(string filename, string directory)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -520,6 +536,7 @@ namespace CanvasDatabaseSync
             command.ExecuteNonQuery();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DBDeleteDirectory(string directory)
         {
             if (DBConnection.State == System.Data.ConnectionState.Closed)
@@ -527,10 +544,10 @@ namespace CanvasDatabaseSync
                 DBConnection.Open();
             }
 
-            OleDbCommand command = new OleDbCommand("DELETE FROM Images WHERE Directory LIKE ?", DBConnection);
-            // The directory is wrapped in % so that any row whose Directory contains this path is
-            // deleted, including rows in subfolders.
-            command.Parameters.AddWithValue("@Directory", "%" + directory + "%");
+            OleDbCommand command = new OleDbCommand("DELETE FROM Images WHERE Directory = ? OR Directory LIKE ?", DBConnection);
+            // The rows of this folder and of its subfolders are deleted, and no others.
+            command.Parameters.AddWithValue("@Directory", directory);
+            command.Parameters.AddWithValue("@Subdirectory", directory + @"\%");
             command.ExecuteNonQuery();
         }
 
@@ -723,6 +740,14 @@ namespace CanvasDatabaseSync
 
             Thread t;
             string[] subfolders = IXVEVO.Helpers.PicturesLibraryLoader.GetPicturesLibrarySubfolders();
+            // The previous scan's watchers are stopped; this scan sets up its own.
+            if (ChangeWatchers != null)
+            {
+                foreach (FileSystemWatcher oldWatcher in ChangeWatchers)
+                {
+                    oldWatcher.Dispose();
+                }
+            }
             ChangeWatchers = new ArrayList();
             
             // Stale rows are removed before the folder scans start, so the scans only add or
@@ -755,8 +780,8 @@ namespace CanvasDatabaseSync
         }
 
         /// <summary>
-        /// Retries run only while ThreadsAreBusy says scan threads are still running. A file popped
-        /// more than MAX_TRIES times in a row is left on the stack.
+        /// Retries run while ThreadsAreBusy says scan threads are still running, and once more
+        /// after they end. A file popped more than MAX_TRIES times in a row is left on the stack.
         /// </summary>
         private void RetryBusyFiles()
         {
@@ -766,8 +791,10 @@ namespace CanvasDatabaseSync
             string[] split;
             int attempts = 0;
             DateTime created;
-            while (ThreadsAreBusy())
+            bool busy;
+            do
             {
+                busy = ThreadsAreBusy();
                 while (BusyFiles.Count > 0 && attempts < MAX_TRIES)
                 {
                     file = BusyFiles.Pop();
@@ -799,10 +826,11 @@ namespace CanvasDatabaseSync
                     DBUpdateEntry(previous, file.Substring(0, file.IndexOf(previous) - 1), tags, created, File.GetLastWriteTime(file));
                 }
             }
+            while (busy);
         }
 
         /// <summary>
-        /// Pops every child thread and pushes back the ones still running, sleeping MAX_TRIES
+        /// Pops every child thread and pushes back the ones still alive, sleeping MAX_TRIES
         /// milliseconds after each. It keeps looping until no running thread is left on the stack.
         /// </summary>
         private bool ThreadsAreBusy()
@@ -813,7 +841,7 @@ namespace CanvasDatabaseSync
             while (ChildThreads.Count > 0)
             {
                 t = ChildThreads.Pop();
-                if (t.ThreadState == System.Threading.ThreadState.Running)
+                if (t.IsAlive)
                 {
                     ChildThreads.Push(t);
                     busy = true;

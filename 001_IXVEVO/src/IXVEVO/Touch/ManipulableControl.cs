@@ -412,8 +412,12 @@ namespace IXVEVO.Touch
         //Function is used to start the momentum thread using the specified speed and direction
         public void CreateMomentum(double theta, Point movePoint, Point bounds)
         {
-            // Only the latest thread is kept. A previous momentum thread that is still running is
-            // not stopped here and can no longer be aborted by Stop.
+            // Only the latest thread is kept, so a previous momentum thread that is still running
+            // is stopped first.
+            if (MomentumThread != null)
+            {
+                MomentumThread.Abort();
+            }
             MomentumThread = new Thread(() => Momentum(theta, movePoint, bounds));
             MomentumThread.Start();
         }
@@ -512,6 +516,7 @@ namespace IXVEVO.Touch
         private static Point ApproachZero(Point original, double stepamt)
         {
             double theta;
+            bool bothAxesMoving = original.X != 0 && original.Y != 0;
             if (original.X != 0)
             {
                 // Splits the deceleration along the direction of travel so the path stays
@@ -528,9 +533,9 @@ namespace IXVEVO.Touch
             original.X = ApproachZero(original.X, addX);
             original.Y = ApproachZero(original.Y, addY);
 
-            // Once either axis reaches 0, all movement stops, even if the other axis still has
-            // speed.
-            if (original.X == 0 || original.Y == 0)
+            // Once either axis of a diagonal movement reaches 0, all movement stops, even if the
+            // other axis still has speed. A movement along one axis slows to 0 on that axis.
+            if (bothAxesMoving && (original.X == 0 || original.Y == 0))
             {
                 original = new Point(0, 0);
             }

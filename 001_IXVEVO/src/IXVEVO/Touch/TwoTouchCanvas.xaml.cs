@@ -248,11 +248,11 @@ namespace IXVEVO.Touch
         #region MouseDoubleClick
 
         /// <summary>
-        /// Replaces the list rather than clearing it, so borders on previously selected items are
-        /// left as they were.
+        /// The earlier selection loses its frames before the list is replaced.
         /// </summary>
         private void Control_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            this.ResetSelectedControls();
             this.SelectedControls = new ArrayList();
             this.SelectStack((ManipulableControl)sender);
         }
@@ -446,7 +446,8 @@ namespace IXVEVO.Touch
                                 }
                                 else
                                 {
-                                    i = 0;
+                                    // The loop's increment brings this to 0, the first child.
+                                    i = -1;
                                     count = this.TouchCanvas.Children.Count;
                                 }
                             });
@@ -689,6 +690,8 @@ namespace IXVEVO.Touch
         /// </summary>
         public void ResetSelectedControls()
         {
+            // The items deselected are reported, so they are copied before the list is cleared.
+            ArrayList removedItems = new ArrayList(this.SelectedControls ?? new ArrayList());
             if (this.SelectedControls != null && this.SelectedControls.Count > 0)
             {
                 foreach (ManipulableControl control in this.SelectedControls)
@@ -702,7 +705,7 @@ namespace IXVEVO.Touch
 
             if (SelectionChanged != null)
             {
-                SelectionChanged(this, new SelectionChangedEventArgs(TwoTouchCanvas.SelectionEvent, this.SelectedControls, new ArrayList()));
+                SelectionChanged(this, new SelectionChangedEventArgs(TwoTouchCanvas.SelectionEvent, removedItems, new ArrayList()));
             }
         }
 

@@ -70,6 +70,10 @@ namespace IXVEVO.Visuals
 
         private bool _virtualized;
 
+        // Counts the loads started and the virtualizations, so a load for earlier data, or one
+        // still running when the icon is virtualized, sets no image.
+        private int _loadCount;
+
         public ImageFolderIcon()
         {
             InitializeComponent();
@@ -142,6 +146,7 @@ namespace IXVEVO.Visuals
         /// </summary>
         public void InitializePhotos(string[] files)
         {
+            int load = ++_loadCount;
             Thread tempLoadThread = new Thread(() =>
              {
                 if(files.Length>0 && !string.IsNullOrEmpty(files[0]))
@@ -153,7 +158,7 @@ namespace IXVEVO.Visuals
                             // The null check keeps an image that is already shown, so a second
                             // load running at the same time cannot replace it; a virtualized icon
                             // takes none.
-                            if (PrevImg1.Source == null && !_virtualized)
+                            if (PrevImg1.Source == null && load == _loadCount)
                             {
                                 PrevImg1.Source = target;
                                 RectBack1.Opacity = 1;
@@ -171,7 +176,7 @@ namespace IXVEVO.Visuals
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[1], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
-                            if (PrevImg3.Source == null && !_virtualized)
+                            if (PrevImg3.Source == null && load == _loadCount)
                             {
                                 PrevImg3.Source = target;
                                 RectBack3.Opacity = 1;
@@ -187,7 +192,7 @@ namespace IXVEVO.Visuals
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[2], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
-                            if (PrevImg2.Source == null && !_virtualized)
+                            if (PrevImg2.Source == null && load == _loadCount)
                             {
                                 PrevImg2.Source = target;
                                 RectBack2.Opacity = 1;
@@ -203,7 +208,7 @@ namespace IXVEVO.Visuals
                         BitmapImage target = ImageCreation.GetFrozenImageSource(files[3], PIXEL_HEIGHT);
                         Dispatcher.Invoke((ThreadStart)delegate
                         {
-                            if (PrevImg4.Source == null && !_virtualized)
+                            if (PrevImg4.Source == null && load == _loadCount)
                             {
                                 PrevImg4.Source = target;
                                 RectBack4.Opacity = 1;
@@ -317,6 +322,7 @@ namespace IXVEVO.Visuals
         public void Virtualize()
         {
             DisposeOfImages();
+            _loadCount++;
             _virtualized = true;
         }
 

@@ -63,6 +63,13 @@ namespace IXVEVO.Visuals {
 
         bool _virtualized;
 
+        // Counts the loads started and the virtualizations, so a load for earlier data, or one
+        // still running when the icon is virtualized, sets no image.
+        int _loadCount;
+
+        // One generator seeds every icon, so icons made within one clock tick still differ.
+        static readonly Random SeedSource = new Random();
+
         /// <summary>
         /// ImageTagIcon constructor
         /// </summary>
@@ -110,7 +117,7 @@ namespace IXVEVO.Visuals {
 
         private static void RandomizeImageSizeAndPosition(Border element, int i)
         {
-            int seed = (int)(System.DateTime.Now.Ticks * i);
+            int seed = SeedSource.Next();
             Random rnd = new Random(seed);
             element.Height = rnd.Next(MIN_IMG_HEIGHT, MAX_IMG_HEIGHT);
             
@@ -135,16 +142,17 @@ namespace IXVEVO.Visuals {
 
         public void InitializePhotos(String[] files)
         {
+            int load = ++_loadCount;
             System.Threading.Thread init_thread =
                 new Thread(() => { 
-                    if (files.Length > 0 && files[0].Length > 0)
+                    if (files.Length > 0 && !string.IsNullOrEmpty(files[0]))
                     {
                         try
                         {
                             BitmapImage bmi = ImageCreation.GetFrozenImageSource(files[0], PIXEL_HEIGHT);
                             this.Dispatcher.Invoke(new ThreadStart(() =>
                             {
-                                if (PrevImg1.Source == null)
+                                if (PrevImg1.Source == null && load == _loadCount)
                                 {
                                     PrevImg1.Source = bmi;
 
@@ -154,13 +162,13 @@ namespace IXVEVO.Visuals {
                         }
                         catch {}
                     }
-                    if (files.Length > 1 && files[1].Length > 0)
+                    if (files.Length > 1 && !string.IsNullOrEmpty(files[1]))
                     {
                         try {
                             BitmapImage bmi = ImageCreation.GetFrozenImageSource(files[1], PIXEL_HEIGHT);
                             this.Dispatcher.Invoke(new ThreadStart(() =>
                             {
-                                if (PrevImg3.Source == null)
+                                if (PrevImg3.Source == null && load == _loadCount)
                                 {
                                     PrevImg3.Source = bmi;
 
@@ -170,13 +178,13 @@ namespace IXVEVO.Visuals {
                         }
                         catch { }
                     }
-                    if (files.Length > 2 && files[2].Length > 0)
+                    if (files.Length > 2 && !string.IsNullOrEmpty(files[2]))
                     {
                         try {
                             BitmapImage bmi = ImageCreation.GetFrozenImageSource(files[2], PIXEL_HEIGHT);
                             this.Dispatcher.Invoke(new ThreadStart(() =>
                             {
-                                if (PrevImg2.Source == null)
+                                if (PrevImg2.Source == null && load == _loadCount)
                                 {
                                     PrevImg2.Source = bmi;
 
@@ -186,14 +194,14 @@ namespace IXVEVO.Visuals {
                         }
                         catch { }
                     }
-                    if (files.Length > 3 && files[3].Length > 0)
+                    if (files.Length > 3 && !string.IsNullOrEmpty(files[3]))
                     {
                         try
                         {
                             BitmapImage bmi = ImageCreation.GetFrozenImageSource(files[3], PIXEL_HEIGHT);
                             this.Dispatcher.Invoke(new ThreadStart(() =>
                             {
-                                if (PrevImg4.Source == null)
+                                if (PrevImg4.Source == null && load == _loadCount)
                                 {
                                     PrevImg4.Source = bmi;
                                     
@@ -282,6 +290,7 @@ namespace IXVEVO.Visuals {
         public void Virtualize()
         {
             DisposeOfImages();
+            _loadCount++;
             _virtualized = true;
         }
 

@@ -147,7 +147,7 @@ namespace IXVEVO.Visuals
                         // The scroller is non-scrollable only when all data is loaded, the first
                         // item is pushed past the leading edge, and the last item still ends
                         // before the far edge. In every other case _scrollable alone decides.
-                        if (this.FirstDataIndex == 0 && this.LastDataIndex == this._visibleItems.Count - 1)
+                        if (this.FirstDataIndex == 0 && this.LastDataIndex == this.ItemData.Count - 1)
                         {
                             Point firstTop = child.TranslatePoint(orgin, this.Scroller);
 
@@ -166,7 +166,7 @@ namespace IXVEVO.Visuals
                 {
                     if (this._scrollable == true)
                     {
-                        if (this.FirstDataIndex == 0 && this.LastDataIndex == this._visibleItems.Count - 1)
+                        if (this.FirstDataIndex == 0 && this.LastDataIndex == this.ItemData.Count - 1)
                         {
                             Point firstTop = child.TranslatePoint(orgin, this.Scroller);
 
@@ -540,9 +540,10 @@ namespace IXVEVO.Visuals
                 throw new ArgumentException("Item must implement IVirtualizable.");
             }
 
-            // A new item gets a visual only while there is space at the back. Otherwise it stays
-            // as data and is bound later by recycling.
-            if (this.RoomInBack)
+            // A new item gets a visual only while there is space at the back and the loaded run
+            // reached the end before it. Otherwise it stays as data and is bound later by
+            // recycling.
+            if (this.RoomInBack && this.LastDataIndex == this.ItemData.Count - 2)
             {
                 ListBoxItem newItem = CreateItem(newChild);
 
@@ -594,6 +595,11 @@ namespace IXVEVO.Visuals
                 {
                     this._visibleItems.Add(newItem);
                 }
+            }
+            // An insert before the loaded range moves the whole run one place up.
+            else if (index < this.FirstDataIndex)
+            {
+                this.FirstDataIndex++;
             }
         }
 
@@ -669,7 +675,7 @@ namespace IXVEVO.Visuals
             // being removed.
             if (this.MomentumThread != null)
             {
-                if (this.MomentumThread.ThreadState == ThreadState.Running)
+                if (this.MomentumThread.IsAlive)
                 {
                     this.MomentumThread.Abort();
                 }
@@ -694,6 +700,7 @@ namespace IXVEVO.Visuals
             this.FirstDataIndex = 0;
 
             this._selectedItem = null;
+            this.SelectedIndex = -1;
 
             this.CurrentItem = null;
         }
@@ -833,7 +840,7 @@ namespace IXVEVO.Visuals
         private void TheSelector_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // A new press stops any fling or bounce in progress, so the touch catches the content.
-            if (this.MomentumThread.ThreadState == ThreadState.Running)
+            if (this.MomentumThread.IsAlive)
             {
                 this.MomentumThread.Abort();
             }
@@ -941,7 +948,7 @@ namespace IXVEVO.Visuals
                         {
                             draggedOut = true;
                         }
-                        else if (position.Y < 0 || position.Y > this.ActualHeight)
+                        else if (this.Orientation != System.Windows.Controls.Orientation.Vertical && (position.Y < 0 || position.Y > this.ActualHeight))
                         {
                             draggedOut = true;
                         }
@@ -1182,7 +1189,7 @@ namespace IXVEVO.Visuals
                 {
                     if (this.MomentumThread != null)
                     {
-                        if (this.MomentumThread.ThreadState == ThreadState.Running)
+                        if (this.MomentumThread.IsAlive)
                         {
                             this.MomentumThread.Abort();
                         }
@@ -1247,7 +1254,7 @@ namespace IXVEVO.Visuals
                                 // If the target lies past the loaded items, each pass scrolls
                                 // forward one step and returns, waiting for recycling to bring it
                                 // in.
-                                if (index > this.FirstDataIndex && scrolling)
+                                if (index > this.LastDataIndex && scrolling)
                                 {
                                     this.ScrollItems(-AUTO_SCROLL_DIST);
                                     return;
@@ -1622,7 +1629,7 @@ namespace IXVEVO.Visuals
                         {
                             if (this.MomentumThread != null)
                             {
-                                if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                if (this.MomentumThread.IsAlive)
                                 {
                                     this.MomentumThread.Abort();
                                 }
@@ -1640,7 +1647,7 @@ namespace IXVEVO.Visuals
                             {
                                 if (this.MomentumThread != null)
                                 {
-                                    if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                    if (this.MomentumThread.IsAlive)
                                     {
                                         this.MomentumThread.Abort();
                                     }
@@ -1654,7 +1661,7 @@ namespace IXVEVO.Visuals
                             {
                                 if (this.MomentumThread != null)
                                 {
-                                    if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                    if (this.MomentumThread.IsAlive)
                                     {
                                         this.MomentumThread.Abort();
                                     }
@@ -1669,7 +1676,7 @@ namespace IXVEVO.Visuals
                         {
                             if (this.MomentumThread != null)
                             {
-                                if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                if (this.MomentumThread.IsAlive)
                                 {
                                     this.MomentumThread.Abort();
                                 }
@@ -1691,7 +1698,7 @@ namespace IXVEVO.Visuals
                         {
                             if (this.MomentumThread != null)
                             {
-                                if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                if (this.MomentumThread.IsAlive)
                                 {
                                     this.MomentumThread.Abort();
                                 }
@@ -1707,7 +1714,7 @@ namespace IXVEVO.Visuals
                             {
                                 if (this.MomentumThread != null)
                                 {
-                                    if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                    if (this.MomentumThread.IsAlive)
                                     {
                                         this.MomentumThread.Abort();
                                     }
@@ -1721,7 +1728,7 @@ namespace IXVEVO.Visuals
                             {
                                 if (this.MomentumThread != null)
                                 {
-                                    if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                    if (this.MomentumThread.IsAlive)
                                     {
                                         this.MomentumThread.Abort();
                                     }
@@ -1736,7 +1743,7 @@ namespace IXVEVO.Visuals
                         {
                             if (this.MomentumThread != null)
                             {
-                                if (this.MomentumThread.ThreadState == ThreadState.Running)
+                                if (this.MomentumThread.IsAlive)
                                 {
                                     this.MomentumThread.Abort();
                                 }
@@ -1925,9 +1932,12 @@ namespace IXVEVO.Visuals
 
                         this._visibleItems.Insert(0, newItem);
 
-                        newItem.Loaded += delegate(object sender, RoutedEventArgs e)
+                        RoutedEventHandler shiftMargin = null;
+                        shiftMargin = delegate(object sender, RoutedEventArgs e)
                         {
                             FrameworkElement fe = (FrameworkElement)sender;
+                            // Only the first load shifts the margin; a recycled item loads again.
+                            fe.Loaded -= shiftMargin;
 
                             if (this.Orientation == System.Windows.Controls.Orientation.Vertical)
                             {
@@ -1942,6 +1952,7 @@ namespace IXVEVO.Visuals
 
                             this.Fill();
                         };
+                        newItem.Loaded += shiftMargin;
                     }
                 }
 
@@ -1968,7 +1979,10 @@ namespace IXVEVO.Visuals
         public void VirtualizeAll()
         {
             // Only the first item is kept. GetNewItemContent needs it to find the item type.
-            this._visibleItems.RemoveRange(1, this._visibleItems.Count - 1);
+            if (this._visibleItems.Count > 0)
+            {
+                this._visibleItems.RemoveRange(1, this._visibleItems.Count - 1);
+            }
         }
 
         /// <summary>

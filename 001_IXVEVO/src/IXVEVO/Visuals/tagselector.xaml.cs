@@ -124,7 +124,8 @@ namespace IXVEVO.Visuals {
                 // First get all the tags
                 string[] tags = DatabaseUpdateWorker.DBGetAllTags();
 
-                // Add the event handler back in
+                // Add the event handler back in, once however often the tags are filled
+                TagFetcher.DatabaseChanged -= new RoutedEventHandler(updater_DatabaseChanged);
                 TagFetcher.DatabaseChanged += new RoutedEventHandler(updater_DatabaseChanged);
 
                 // Each tag is inserted on the UI thread, then the worker pauses INSERT_SLEEP_TIME
@@ -198,8 +199,10 @@ namespace IXVEVO.Visuals {
                     Thread.Sleep(INSERT_SLEEP_TIME);
                 }
 
-                // Update the selector
+                // Update the selector; scrolling comes back on here too, since this may have
+                // aborted a fill that had turned it off.
                 this.Dispatcher.Invoke((ThreadStart)delegate() {
+                    MainSelector.Scrollable = true;
                     // The width is recomputed and the panel re-animated only while it is open.
                     if (ToggleButton.IsChecked.Value) {
                         UpdateWidthResource();

@@ -98,6 +98,10 @@ namespace MivoNo.UserControls.WPF.Print {
             this.btnPrevious.Click -= new RoutedEventHandler(btnPrevious_Click);
             this.btnNextPage.Click -= new RoutedEventHandler(btnNextPage_Click);
             this.btnPreviousPage.Click -= new RoutedEventHandler(btnPreviousPage_Click);
+            this.rdbLanscape.PreviewMouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(rdbLanscape_PreviewMouseLeftButtonUp);
+            this.rdbPortrait.PreviewMouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(rdbPortrait_PreviewMouseLeftButtonUp);
+            this.MessageBoxUC.OkayButtonClicked -= new RoutedEventHandler(MessageBoxUC_OkayButtonClicked);
+            this.grdOuterContainer.PreviewMouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(grdOuterContainer_PreviewMouseLeftButtonDown);
             // A closed screen's bindings stay live until cleared; the next screen's previews are
             // elements that only one list may hold.
             this.grdMainContainer.DataContext = null;
@@ -202,6 +206,9 @@ namespace MivoNo.UserControls.WPF.Print {
 
         public void Show()
         {
+            // Reset takes the message handler off; a screen shown again shows messages again.
+            businessLayer.ShowMessageBoxForMessage -= new BusinessLayer.ShowMessageBoxMessageEventHandler(businessLayer_ShowMessageBoxForMessage);
+            businessLayer.ShowMessageBoxForMessage += new BusinessLayer.ShowMessageBoxMessageEventHandler(businessLayer_ShowMessageBoxForMessage);
             this.Visibility = Visibility.Visible;
         }
 
