@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace hp.BRANEREX.UI.Controls
@@ -608,10 +609,13 @@ namespace hp.BRANEREX.UI.Controls
                     switch (Orientation)
                     {
                         case Orientation.Horizontal:
-                            // Items entirely outside the panel where they are scrolled to are
-                            // skipped. Items skipped in this way keep their previous arrangement.
-                            if ((LocationOffset + childLoc.X + item.DesiredSize.Width > 0) &&
-                                (LocationOffset + childLoc.X < finalSize.Width))
+                            // Items entirely outside the panel where they are scrolled to, and
+                            // where they were last arranged, are skipped. Items skipped in this way
+                            // keep their previous arrangement.
+                            if (((LocationOffset + childLoc.X + item.DesiredSize.Width > 0) &&
+                                (LocationOffset + childLoc.X < finalSize.Width)) ||
+                                ((LayoutInformation.GetLayoutSlot(item).Right > 0) &&
+                                (LayoutInformation.GetLayoutSlot(item).Left < finalSize.Width)))
                             {
                                 item.Arrange(new Rect(
                                     LocationOffset + childLoc.X,
@@ -622,8 +626,10 @@ namespace hp.BRANEREX.UI.Controls
                             }
                             break;
                         case Orientation.Vertical:
-                            if ((LocationOffset + childLoc.Y + item.DesiredSize.Height > 0) &&
-                                (LocationOffset + childLoc.Y < finalSize.Height))
+                            if (((LocationOffset + childLoc.Y + item.DesiredSize.Height > 0) &&
+                                (LocationOffset + childLoc.Y < finalSize.Height)) ||
+                                ((LayoutInformation.GetLayoutSlot(item).Bottom > 0) &&
+                                (LayoutInformation.GetLayoutSlot(item).Top < finalSize.Height)))
                             {
                                 item.Arrange(new Rect(
                                     childLoc.X, 
@@ -720,8 +726,8 @@ namespace hp.BRANEREX.UI.Controls
         }
 
         /// <summary>
-        /// The result is the sum of the extents of items 0 through the given index, or through the
-        /// last item when the index is past it. A negative index returns 0.
+        /// The result is the sum of the extents plus margins of items 0 through the given index, or
+        /// through the last item when the index is past it. A negative index returns 0.
         /// </summary>
         private double SumDimension(int ItemIndexToSumThrough)
         {
