@@ -448,8 +448,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             //However if the paper is a North American paper size, then the dimension should be mentioned 'inches'.
             foreach (PageMediaSize supportedPaperSize in northAmricanPaperSizes)
             {   
-                //Compare the paper size names in upper case.
-                if ( ( (PageMediaSizeName)supportedPaperSize.PageMediaSizeName ).ToString().ToUpperInvariant() == ( (PageMediaSizeName)pageMediaSize.PageMediaSizeName ).ToString().ToUpperInvariant() )
+                //Compare the paper size names in upper case; a custom size without a name matches none.
+                if ( supportedPaperSize.PageMediaSizeName.ToString().ToUpperInvariant() == pageMediaSize.PageMediaSizeName.ToString().ToUpperInvariant() )
                 {
                     dicardedHeight = 96;
                     dicardedWidth = 96;
