@@ -606,6 +606,7 @@ namespace hp.BRANEREX.UI.Controls
                 if (item.ReadLocalValue(ChildLocationProperty) != DependencyProperty.UnsetValue)
                 {
                     childLoc = (Point)item.ReadLocalValue(ChildLocationProperty);
+                    Rect lastSlot = LayoutInformation.GetLayoutSlot(item);
                     switch (Orientation)
                     {
                         case Orientation.Horizontal:
@@ -614,8 +615,8 @@ namespace hp.BRANEREX.UI.Controls
                             // keep their previous arrangement.
                             if (((LocationOffset + childLoc.X + item.DesiredSize.Width > 0) &&
                                 (LocationOffset + childLoc.X < finalSize.Width)) ||
-                                ((LayoutInformation.GetLayoutSlot(item).Right > 0) &&
-                                (LayoutInformation.GetLayoutSlot(item).Left < finalSize.Width)))
+                                ((lastSlot.Right > 0) &&
+                                (lastSlot.Left < finalSize.Width)))
                             {
                                 item.Arrange(new Rect(
                                     LocationOffset + childLoc.X,
@@ -628,8 +629,8 @@ namespace hp.BRANEREX.UI.Controls
                         case Orientation.Vertical:
                             if (((LocationOffset + childLoc.Y + item.DesiredSize.Height > 0) &&
                                 (LocationOffset + childLoc.Y < finalSize.Height)) ||
-                                ((LayoutInformation.GetLayoutSlot(item).Bottom > 0) &&
-                                (LayoutInformation.GetLayoutSlot(item).Top < finalSize.Height)))
+                                ((lastSlot.Bottom > 0) &&
+                                (lastSlot.Top < finalSize.Height)))
                             {
                                 item.Arrange(new Rect(
                                     childLoc.X, 
