@@ -487,20 +487,17 @@ namespace IXVEVO.TouchSmart.Library
                 handled = true;
                 return IntPtr.Zero;
             }
-            else if (message == (int)IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.WM_TABLET_QUERYSYSTEMGESTURESTATUS)
+            else if (message == IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.WM_TABLET_QUERYSYSTEMGESTURESTATUS)
             {
                 // Disable flicks, press-and-hold and the forced touch UI
-                IntPtr ret = new IntPtr(
-                    (int)(
-                        IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.TABLET_DISABLE_FLICKS
-                        | IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.TABLET_DISABLE_PRESSANDHOLD
-                        | IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.TABLET_DISABLE_TOUCHUIFORCEOFF
-                    )
-                );
                 handled = true;
-                return ret;
+                return new IntPtr(
+                    IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.TABLET_DISABLE_FLICKS
+                    | IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.TABLET_DISABLE_PRESSANDHOLD
+                    | IXVEVO.TouchSmart.Library.NativeMethods.TabletConstants.TABLET_DISABLE_TOUCHUIFORCEOFF
+                );
             }
-            else if (message == (int)IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.WM_QUERYENDSESSION)
+            else if (message == IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.WM_QUERYENDSESSION)
             {
                 // Make sure we can be restarted via Restart Manager
                 if (traceSwitch.TraceInfo)
@@ -510,18 +507,17 @@ namespace IXVEVO.TouchSmart.Library
                 // Only a query that carries the close-app bit gets a non-zero reply, which agrees
                 // to end the session. handled stays false. Other queries fall through and return
                 // zero.
-                if (((uint)longParam & (uint)IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.ENDSESSION_CLOSEAPP) > 0)
+                if (((uint)longParam & IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.ENDSESSION_CLOSEAPP) > 0)
                 {
                     if (traceSwitch.TraceInfo)
                     {
                         string myName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
                         System.Diagnostics.Trace.WriteLine(myName + ": WM_QUERYENDSESSION, ENDSESSION_CLOSEAPP");
                     }
-                    IntPtr ret = new System.IntPtr(1);
-                    return ret;
+                    return new IntPtr(1);
                 }
             }
-            else if (message == (int)IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.WM_ENDSESSION)
+            else if (message == IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.WM_ENDSESSION)
             {
                 // Exit asap
                 if (traceSwitch.TraceInfo)
@@ -530,7 +526,7 @@ namespace IXVEVO.TouchSmart.Library
                 }
                 // On a session end that carries the close-app bit, the application shuts down at
                 // once. Without that bit, nothing happens here.
-                if (((uint)longParam & (uint)IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.ENDSESSION_CLOSEAPP) > 0)
+                if (((uint)longParam & IXVEVO.TouchSmart.Library.NativeMethods.RestartManagerConstants.ENDSESSION_CLOSEAPP) > 0)
                 {
                     if (traceSwitch.TraceInfo)
                     {
@@ -580,9 +576,6 @@ namespace IXVEVO.TouchSmart.Library
         {
             Visibility visibility = System.Windows.Visibility.Collapsed;
 
-            Point TouchPoint1 = new System.Windows.Point();
-            Point TouchPoint2 = new System.Windows.Point();
-
             // Any state other than Idle shows the touch visuals. Both points are always copied,
             // whatever the state.
             if (e.Touch.State != IXVEVO.TouchSmart.Library.SCHelpers.TouchState.Idle)
@@ -590,13 +583,10 @@ namespace IXVEVO.TouchSmart.Library
                 visibility = System.Windows.Visibility.Visible;
             }
 
-            TouchPoint1 = e.Touch.FirstPoint;
-            TouchPoint2 = e.Touch.SecondPoint;
-
             // Default items to use the ones from the default framework
             window.Resources["TouchVisibility"] = visibility;
-            window.Resources["TouchPoint1"] = TouchPoint1;
-            window.Resources["TouchPoint2"] = TouchPoint2;
+            window.Resources["TouchPoint1"] = e.Touch.FirstPoint;
+            window.Resources["TouchPoint2"] = e.Touch.SecondPoint;
         }
 
         private void Watcher_Changed(object sender, System.IO.FileSystemEventArgs e)
@@ -810,7 +800,7 @@ namespace IXVEVO.TouchSmart.Library
             IXVEVO.TouchSmart.Library.SCHelpers.LayoutChangedArgs eventargs = new IXVEVO.TouchSmart.Library.SCHelpers.LayoutChangedArgs();
 
             // Ratio of the window's largest side to the primary screen's largest side
-            double Epsilon = Math.Max(window.ActualWidth, window.ActualHeight)
+            double sizeRatio = Math.Max(window.ActualWidth, window.ActualHeight)
                 / Math.Max(SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight);
 
             // The ratio compares the window's longest side with the primary screen's longest side,
@@ -819,17 +809,17 @@ namespace IXVEVO.TouchSmart.Library
             // which is Small. A window 1300 wide gives about 0.677, which is Medium. A window 1500
             // wide gives about 0.781, which falls through to WideInteractive. So WideInteractive
             // covers the range above 0.68295 up to and including 0.90.
-            if (Epsilon > 0.90)
+            if (sizeRatio > 0.90)
             {
                 eventargs.Layout.State = IXVEVO.TouchSmart.Library.SCHelpers.LayoutState.Large;
                 eventargs.Layout.Valid = true;
             }
-            else if (Epsilon <= 0.30)
+            else if (sizeRatio <= 0.30)
             {
                 eventargs.Layout.State = IXVEVO.TouchSmart.Library.SCHelpers.LayoutState.Small;
                 eventargs.Layout.Valid = true;
             }
-            else if (Epsilon > 0.30 && Epsilon <= 0.68295)
+            else if (sizeRatio > 0.30 && sizeRatio <= 0.68295)
             {
                 eventargs.Layout.State = IXVEVO.TouchSmart.Library.SCHelpers.LayoutState.Medium;
                 eventargs.Layout.Valid = true;
