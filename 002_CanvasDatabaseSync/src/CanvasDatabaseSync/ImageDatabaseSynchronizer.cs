@@ -884,7 +884,7 @@ namespace CanvasDatabaseSync
             string filename;
 
             DateTime modified;
-            FileEntry[] dbFileNames = DBGetFilesInDirectory(directory);
+            FileEntry[] dbEntries = DBGetFilesInDirectory(directory);
             // Files in Canvas Library
             foreach (string file in localFiles)
             {
@@ -896,7 +896,7 @@ namespace CanvasDatabaseSync
 
                     modified = File.GetLastWriteTime(file);
 
-                    if (FindFileInEntries(file, dbFileNames, out dbFile))
+                    if (FindFileInEntries(file, dbEntries, out dbFile))
                     {
                         // Both times are compared as en-US "G" strings, which is the same
                         // whole-second form stored in the database, so a difference of less than a
@@ -938,16 +938,16 @@ namespace CanvasDatabaseSync
                 }
             }
 
-            string[] subidirs;
+            string[] subdirectories;
             try
             {
-                subidirs = Directory.GetDirectories(directory);
+                subdirectories = Directory.GetDirectories(directory);
             }
             catch
             {
-                subidirs = new string[0];
+                subdirectories = new string[0];
             }
-            foreach (string subdir in subidirs)
+            foreach (string subdir in subdirectories)
             {
                 UpdateDatabaseFromFolder(subdir);
             }

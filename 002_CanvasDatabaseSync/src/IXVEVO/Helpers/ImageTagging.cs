@@ -180,7 +180,7 @@ namespace IXVEVO.Helpers
             //use Padding=2048 do not encounter the issue and do not need the code change.  552327.
 
             uint Padding = 2048;
-            using (Stream sourceImageStream = File.Open(@filename, FileMode.Open, FileAccess.Read))
+            using (Stream sourceImageStream = File.Open(filename, FileMode.Open, FileAccess.Read))
             {
                 BitmapDecoder sourceDecoder = BitmapDecoder.Create(sourceImageStream,
                 BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
@@ -203,7 +203,7 @@ namespace IXVEVO.Helpers
 
                 // Writing to filename + ".tmp" first means the source stream, still open above, is
                 // never overwritten while it is being read.
-                using (Stream stream = File.Open(@filename + ".tmp", FileMode.Create, FileAccess.ReadWrite))
+                using (Stream stream = File.Open(filename + ".tmp", FileMode.Create, FileAccess.ReadWrite))
                 {
                     encoder.Save(stream);
                 }

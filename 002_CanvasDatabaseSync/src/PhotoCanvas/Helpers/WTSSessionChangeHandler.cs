@@ -55,10 +55,9 @@ namespace PhotoCanvas.Helpers
             int activeSessionID = WTSGetActiveConsoleSessionId();
             if (m.Msg == WM_WTSSESSION_CHANGE)
             {
-                IntPtr sessionId = m.WParam;
                 // For this message WParam holds the change code, not a session ID, so it is cast
                 // to WTSMessage.
-                WTSMessage message = (WTSMessage)(sessionId.ToInt32());
+                WTSMessage message = (WTSMessage)m.WParam.ToInt32();
 
                 Trace.WriteLine(String.Format("Session message {0} Active Session ID:{1} Current Process Session ID:{2}", message, activeSessionID, thisSessionId));
 
