@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 namespace MivoNo.UserControls.WPF.Print {
     using System;
     using System.Windows;
@@ -16,7 +14,7 @@ namespace MivoNo.UserControls.WPF.Print {
     /// <summary>
     /// PrintUserControl
     /// </summary>
-    public partial class PrintUserControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+    public partial class PrintUserControl : System.Windows.Controls.UserControl {
 
         BusinessLayer businessLayer;
         System.Globalization.CultureInfo culture;
@@ -283,4 +281,3 @@ namespace MivoNo.UserControls.WPF.Print {
     }
 }
 
-#pragma warning restore 1591

@@ -150,7 +150,7 @@ namespace IXVEVO.Visuals {
             DBUpdater.Start();
         }
 
-        // Adds all new tags and all new images to the tagselector
+        // Adds all new tags and all new images to the tag selector
         void updater_DatabaseChanged(object sender, RoutedEventArgs e) {
             // A database change abandons any running fill and starts over from a fresh tag list.
             if (DBUpdater != null && DBUpdater.IsAlive) {
@@ -335,7 +335,7 @@ namespace IXVEVO.Visuals {
         }
 
         // This method is executed when an outside source (The canvas) recieves a tagging event
-        // And notifies the tagselector
+        // And notifies the tag selector
         internal void AddTaggedPicture(string tag, string file) {
             // This guarantees the tag exists and gives its index, whether it was found or just
             // inserted.

@@ -1,14 +1,10 @@
-#pragma warning disable 1591
-
 namespace IXVEVO.Visuals {
     using System;
-    using System.CodeDom.Compiler;
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
-    using System.Diagnostics.CodeAnalysis;
     using IXVEVO.Helpers;
     using System.Threading;
     
@@ -377,4 +373,3 @@ namespace IXVEVO.Visuals {
 
 #endregion
 }
-#pragma warning restore 1591
