@@ -53,7 +53,7 @@ namespace IXVEVO.Touch
         /// Matches ManipulateControl so that it can be sent through Dispatcher.Invoke from the
         /// momentum thread.
         /// </summary>
-        private delegate Point ManipDelegate(double dbl1, Point pnt, Point pnt2);
+        private delegate Point ManipDelegate(double theta, Point movement, Point bounds);
         #endregion
 
         #region Control Fields

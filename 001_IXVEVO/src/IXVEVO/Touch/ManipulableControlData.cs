@@ -20,9 +20,9 @@ namespace IXVEVO.Touch
             {
                 return false;
             }
-            ManipulableControlData data2 = (ManipulableControlData)obj;
+            ManipulableControlData other = (ManipulableControlData)obj;
             // Exact double comparison, so values that differ only by rounding count as different.
-            return this.Scale == data2.Scale && this.Angle == data2.Angle && this.X == data2.X && this.Y == data2.Y && this.Z == data2.Z;
+            return this.Scale == other.Scale && this.Angle == other.Angle && this.X == other.X && this.Y == other.Y && this.Z == other.Z;
         }
 
         public override int GetHashCode()

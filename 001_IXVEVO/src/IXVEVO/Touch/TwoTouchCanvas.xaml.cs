@@ -330,7 +330,7 @@ namespace IXVEVO.Touch
         /// </summary>
         void Gestures_TouchMove(object sender, TouchMoveEventArgs e)
         {
-            ManipulableControl mc, mc1;
+            ManipulableControl mc;
 
             if (e.FirstPoint.SourceElement == e.SecondPoint.SourceElement || this.SelectedControls.Count > 1 || !e.FirstPoint.IsDown || !e.SecondPoint.IsDown)
             {
@@ -361,9 +361,9 @@ namespace IXVEVO.Touch
                 // outside any item; the lookup then returns null and that move is skipped.
                 try
                 {
-                    mc1 = FindManipulableParent((FrameworkElement)e.SenderPoint.SourceElement);
-                    mc1.ScaledX += e.SenderPoint.PositionChanged.X;
-                    mc1.ScaledY += e.SenderPoint.PositionChanged.Y;
+                    mc = FindManipulableParent((FrameworkElement)e.SenderPoint.SourceElement);
+                    mc.ScaledX += e.SenderPoint.PositionChanged.X;
+                    mc.ScaledY += e.SenderPoint.PositionChanged.Y;
                 }
                 catch
                 {

@@ -139,7 +139,7 @@ namespace IXVEVO.Visuals {
         public void InitializePhotos(String[] files)
         {
             int load = ++_loadCount;
-            System.Threading.Thread init_thread =
+            System.Threading.Thread initThread =
                 new Thread(() => { 
                     if (files.Length > 0 && !string.IsNullOrEmpty(files[0]))
                     {
@@ -211,7 +211,7 @@ namespace IXVEVO.Visuals {
                     }
                 });
             
-            init_thread.Start();
+            initThread.Start();
         }
 
         public void DisposeOfImages()

@@ -65,14 +65,14 @@ namespace IXVEVO.Visuals {
             ItemAdder = new Thread(() => {
                 // The database lookup runs on the worker thread; only element creation and
                 // insertion go through the dispatcher.
-                string[] imgFnames = DatabaseUpdateWorker.DBGetFilePathsFromTag(selectedItem.TagName);
+                string[] imagePaths = DatabaseUpdateWorker.DBGetFilePathsFromTag(selectedItem.TagName);
 
-                for (int i = 0; i < imgFnames.Length; i++) {
+                for (int i = 0; i < imagePaths.Length; i++) {
                     // Create the element to insert
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Loaded, (ThreadStart)delegate {
-                        // Dispatcher.Invoke blocks until the delegate has run, so imgFnames[i] is
+                        // Dispatcher.Invoke blocks until the delegate has run, so imagePaths[i] is
                         // read while i still holds this pass's index.
-                        VirtualizableImage obj = new VirtualizableImage(imgFnames[i], IMAGE_HEIGHT, true);
+                        VirtualizableImage obj = new VirtualizableImage(imagePaths[i], IMAGE_HEIGHT, true);
                         SubSelector.AddItem(obj);
                         ShowSubSelector();
                     });
@@ -406,10 +406,10 @@ namespace IXVEVO.Visuals {
             }
 
             // Show the main selector
-            var fdIn = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(MAINSELECTOR_ANIM_TIME), To = 1 };
-            fdIn.BeginTime = TimeSpan.FromSeconds(0);
-            Storyboard.SetTargetName(fdIn, MainSelector.Name);
-            Storyboard.SetTargetProperty(fdIn, new PropertyPath(UIElement.OpacityProperty));
+            var fadeIn = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(MAINSELECTOR_ANIM_TIME), To = 1 };
+            fadeIn.BeginTime = TimeSpan.FromSeconds(0);
+            Storyboard.SetTargetName(fadeIn, MainSelector.Name);
+            Storyboard.SetTargetProperty(fadeIn, new PropertyPath(UIElement.OpacityProperty));
 
             // Do the animation
             var scaleIn = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(MAINSELECTOR_ANIM_TIME), To = WidthToAnimateTo };
@@ -419,7 +419,7 @@ namespace IXVEVO.Visuals {
 
             Storyboard story = new Storyboard();
             story.Children.Add(scaleIn);
-            story.Children.Add(fdIn);
+            story.Children.Add(fadeIn);
             // Both animations start together and take MAINSELECTOR_ANIM_TIME (0.3 s).
             story.Begin(this);
         }
@@ -431,10 +431,10 @@ namespace IXVEVO.Visuals {
             ToggleButton.IsChecked = false;
 
             // Fade the whole thing out
-            var fdIn = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(MAINSELECTOR_ANIM_TIME), To = 0 };
-            fdIn.BeginTime = TimeSpan.FromSeconds(0);
-            Storyboard.SetTargetName(fdIn, MainSelector.Name);
-            Storyboard.SetTargetProperty(fdIn, new PropertyPath(UIElement.OpacityProperty));
+            var fadeOut = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(MAINSELECTOR_ANIM_TIME), To = 0 };
+            fadeOut.BeginTime = TimeSpan.FromSeconds(0);
+            Storyboard.SetTargetName(fadeOut, MainSelector.Name);
+            Storyboard.SetTargetProperty(fadeOut, new PropertyPath(UIElement.OpacityProperty));
 
             // Do the animation
             var scaleOut = new DoubleAnimation() { Duration = TimeSpan.FromSeconds(MAINSELECTOR_ANIM_TIME), To = 0 };
@@ -444,7 +444,7 @@ namespace IXVEVO.Visuals {
 
             Storyboard story = new Storyboard();
             story.Children.Add(scaleOut);
-            story.Children.Add(fdIn);
+            story.Children.Add(fadeOut);
             story.Begin(this);
         }
 

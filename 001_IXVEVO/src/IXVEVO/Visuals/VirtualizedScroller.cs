@@ -63,13 +63,13 @@ namespace IXVEVO.Visuals
         /// <value>
         /// The movement threshhold before deslecting on a drag and drop operation.
         /// </value>
-        private const int DESELECT_THRESHHOLD = 5;
+        private const int DESELECT_THRESHOLD = 5;
 
         /// <value>
         /// The movement threshhold on a mouse down where if the item is released
         /// the same item will not be selected.
         /// </value>
-        private const int DRAGGING_THRESHHOLD = 10;
+        private const int DRAGGING_THRESHOLD = 10;
 
         public static readonly DependencyProperty ItemStyleProperty = DependencyProperty.Register("ItemStyle", typeof(Style), typeof(VirtualizedScroller));
 
@@ -244,7 +244,7 @@ namespace IXVEVO.Visuals
         }
 
         /// <value>
-        /// True if the scroll viewer has all of the Visibility.Visibile items it can fit.
+        /// True if the scroll viewer has all of the Visibility.Visible items it can fit.
         /// </value>
         /// <remarks>
         /// This uses RoomInBack and RoomInFront so if you change those to not return either
@@ -428,7 +428,7 @@ namespace IXVEVO.Visuals
         public bool _scrollable = true;
 
         /// <value>
-        /// The currnet item mouse is over.
+        /// The current item mouse is over.
         /// </value>
         private ListBoxItem CurrentItem;
 
@@ -999,9 +999,9 @@ namespace IXVEVO.Visuals
         private void TheSelector_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // A click needs a current item that is still under the pointer, with less than
-            // DRAGGING_THRESHHOLD pixels of travel along the scroll axis. Anything else is a drag
+            // DRAGGING_THRESHOLD pixels of travel along the scroll axis. Anything else is a drag
             // that ends in bounce or momentum.
-            if (this.CurrentItem != null && this.IsMouseBetweenItem(this.CurrentItem) && this.DistanceBetween(e.GetPosition(this), this.MouseDownPoint) < DRAGGING_THRESHHOLD)
+            if (this.CurrentItem != null && this.IsMouseBetweenItem(this.CurrentItem) && this.DistanceBetween(e.GetPosition(this), this.MouseDownPoint) < DRAGGING_THRESHOLD)
             {
                 FrameworkElement old = this.SelectedItem;
 
@@ -1070,9 +1070,9 @@ namespace IXVEVO.Visuals
             // scroller ignores scrolling.
             if (this.Count > 0 && this.Scrollable)
             {
-                // Any move larger than DESELECT_THRESHHOLD pixels counts as a drag, so the
+                // Any move larger than DESELECT_THRESHOLD pixels counts as a drag, so the
                 // selection is cleared before scrolling.
-                if (Math.Abs(distance) > DESELECT_THRESHHOLD)
+                if (Math.Abs(distance) > DESELECT_THRESHOLD)
                 {
                     this.DeselectItem();
                 }
@@ -1091,13 +1091,13 @@ namespace IXVEVO.Visuals
                     {
                         // A positive distance moves toward the start, so it always scrolls
                         // normally. Loaded items past the end also allow a normal scroll.
-                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(orgin, this.Scroller).Y + lastChild.ActualHeight > this.Scroller.ActualHeight + DESELECT_THRESHHOLD)
+                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(orgin, this.Scroller).Y + lastChild.ActualHeight > this.Scroller.ActualHeight + DESELECT_THRESHOLD)
                         {
                             this.Scroller.ScrollToVerticalOffset(this.Scroller.VerticalOffset - distance);
                         }
                         else
                         {
-                            if (this.Scroller.VerticalOffset - distance < -DESELECT_THRESHHOLD)
+                            if (this.Scroller.VerticalOffset - distance < -DESELECT_THRESHOLD)
                             {
                                 this.Scroller.ScrollToVerticalOffset(0);
                                 // The offset can't go below zero. Past the start, the overscroll
@@ -1115,7 +1115,7 @@ namespace IXVEVO.Visuals
                     {
                         // At or before the start of the content: only a quarter of the drag is
                         // applied, which gives the resistance felt at the start.
-                        if (this.Scroller.VerticalOffset - distance < -DESELECT_THRESHHOLD)
+                        if (this.Scroller.VerticalOffset - distance < -DESELECT_THRESHOLD)
                         {
                             this.Scroller.ScrollToVerticalOffset(0);
 
@@ -1131,13 +1131,13 @@ namespace IXVEVO.Visuals
                 {
                     if (this.Scroller.HorizontalOffset - distance > 0)
                     {
-                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(orgin, this.Scroller).X + lastChild.ActualWidth > this.Scroller.ActualWidth + DESELECT_THRESHHOLD)
+                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(orgin, this.Scroller).X + lastChild.ActualWidth > this.Scroller.ActualWidth + DESELECT_THRESHOLD)
                         {
                             this.Scroller.ScrollToHorizontalOffset(this.Scroller.HorizontalOffset - distance);
                         }
                         else
                         {
-                            if (this.Scroller.HorizontalOffset - distance < -DESELECT_THRESHHOLD)
+                            if (this.Scroller.HorizontalOffset - distance < -DESELECT_THRESHOLD)
                             {
                                 this.Scroller.ScrollToHorizontalOffset(0);
 
@@ -1151,7 +1151,7 @@ namespace IXVEVO.Visuals
                     }
                     else
                     {
-                        if (this.Scroller.HorizontalOffset - distance < -DESELECT_THRESHHOLD)
+                        if (this.Scroller.HorizontalOffset - distance < -DESELECT_THRESHOLD)
                         {
                             this.Scroller.ScrollToHorizontalOffset(0);
 
@@ -1220,10 +1220,10 @@ namespace IXVEVO.Visuals
 
                                     if (this.Orientation == System.Windows.Controls.Orientation.Vertical)
                                     {
-                                        // An item that is already within DESELECT_THRESHHOLD
+                                        // An item that is already within DESELECT_THRESHOLD
                                         // pixels of the leading edge is snapped exactly into
                                         // place.
-                                        if (itemTop.Y < DESELECT_THRESHHOLD && itemTop.Y > 0)
+                                        if (itemTop.Y < DESELECT_THRESHOLD && itemTop.Y > 0)
                                         {
                                             this.Scroller.ScrollToVerticalOffset(this.Scroller.VerticalOffset + itemTop.Y);
                                             scrolling = false;
@@ -1237,7 +1237,7 @@ namespace IXVEVO.Visuals
                                     }
                                     else
                                     {
-                                        if (itemTop.X < DESELECT_THRESHHOLD && itemTop.X > 0)
+                                        if (itemTop.X < DESELECT_THRESHOLD && itemTop.X > 0)
                                         {
                                             this.Scroller.ScrollToHorizontalOffset(this.Scroller.HorizontalOffset + itemTop.X);
                                             scrolling = false;
@@ -1491,7 +1491,7 @@ namespace IXVEVO.Visuals
                         }
                     }));
 
-                    // The margin is halved each tick until it is at most DESELECT_THRESHHOLD, then
+                    // The margin is halved each tick until it is at most DESELECT_THRESHOLD, then
                     // set to zero, so the loop always ends. 40 goes to 20, 10, 5, then 0.
                     while (distance != 0)
                     {
@@ -1501,7 +1501,7 @@ namespace IXVEVO.Visuals
                             {
                                 Thickness Margin = this.ItemsPanel.Margin;
 
-                                if (Margin.Top > DESELECT_THRESHHOLD)
+                                if (Margin.Top > DESELECT_THRESHOLD)
                                 {
                                     // The scroll comes before the margin change, which keeps the
                                     // items' screen position and the offset in step during the
@@ -1523,7 +1523,7 @@ namespace IXVEVO.Visuals
                             {
                                 Thickness Margin = this.ItemsPanel.Margin;
 
-                                if (Margin.Left > DESELECT_THRESHHOLD)
+                                if (Margin.Left > DESELECT_THRESHOLD)
                                 {
                                     this.ScrollItems(this.ItemsPanel.Margin.Left / 2);
                                     this.ItemsPanel.Margin = new Thickness((this.ItemsPanel.Margin.Left / 2), 0, 0, 0);
@@ -1583,10 +1583,10 @@ namespace IXVEVO.Visuals
             {
                 this.Dispatcher.Invoke(new ThreadStart(delegate()
                 {
-                    // The gap is halved each tick until it is at most DESELECT_THRESHHOLD, then
+                    // The gap is halved each tick until it is at most DESELECT_THRESHOLD, then
                     // closed fully. 40 goes to 20, 10, 5, 0. If the gap is zero or negative,
                     // nothing moves.
-                    if (distance > DESELECT_THRESHHOLD)
+                    if (distance > DESELECT_THRESHOLD)
                     {
                         this.ScrollItems(distance / 2);
                         distance /= 2;

@@ -96,7 +96,7 @@ namespace MivoNo.UserControls.WPF.Print {
             this.btnPrevious.Click -= new RoutedEventHandler(btnPrevious_Click);
             this.btnNextPage.Click -= new RoutedEventHandler(btnNextPage_Click);
             this.btnPreviousPage.Click -= new RoutedEventHandler(btnPreviousPage_Click);
-            this.rdbLanscape.PreviewMouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(rdbLanscape_PreviewMouseLeftButtonUp);
+            this.rdbLandscape.PreviewMouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(rdbLandscape_PreviewMouseLeftButtonUp);
             this.rdbPortrait.PreviewMouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(rdbPortrait_PreviewMouseLeftButtonUp);
             this.MessageBoxUC.OkayButtonClicked -= new RoutedEventHandler(MessageBoxUC_OkayButtonClicked);
             this.grdOuterContainer.PreviewMouseLeftButtonDown -= new System.Windows.Input.MouseButtonEventHandler(grdOuterContainer_PreviewMouseLeftButtonDown);
@@ -114,7 +114,7 @@ namespace MivoNo.UserControls.WPF.Print {
             this.btnPrevious.Click += new RoutedEventHandler(btnPrevious_Click);
             this.btnNextPage.Click += new RoutedEventHandler(btnNextPage_Click);
             this.btnPreviousPage.Click += new RoutedEventHandler(btnPreviousPage_Click);
-            this.rdbLanscape.PreviewMouseLeftButtonUp+=new System.Windows.Input.MouseButtonEventHandler(rdbLanscape_PreviewMouseLeftButtonUp);
+            this.rdbLandscape.PreviewMouseLeftButtonUp+=new System.Windows.Input.MouseButtonEventHandler(rdbLandscape_PreviewMouseLeftButtonUp);
             this.rdbPortrait.PreviewMouseLeftButtonUp+=new System.Windows.Input.MouseButtonEventHandler(rdbPortrait_PreviewMouseLeftButtonUp);
             this.MessageBoxUC.OkayButtonClicked += new RoutedEventHandler(MessageBoxUC_OkayButtonClicked);
             this.grdOuterContainer.PreviewMouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(grdOuterContainer_PreviewMouseLeftButtonDown);
@@ -134,7 +134,7 @@ namespace MivoNo.UserControls.WPF.Print {
             businessLayer.UpdatePreviewForCurrentOrientation(System.Printing.PageOrientation.Portrait);
         }
 
-        void rdbLanscape_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        void rdbLandscape_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             businessLayer.UpdatePreviewForCurrentOrientation(System.Printing.PageOrientation.Landscape);
         }

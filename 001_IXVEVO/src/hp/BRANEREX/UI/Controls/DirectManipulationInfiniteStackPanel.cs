@@ -386,13 +386,13 @@ namespace hp.BRANEREX.UI.Controls
         /// SelectedIndex 3, TrueIndex 1 gives 3 (3, 4, 0, 1). A SelectedIndex at or past the end
         /// wraps to 0 on its first step.
         /// </summary>
-        private int ComputeVritualIndex(int TrueIndex)
+        private int ComputeVirtualIndex(int TrueIndex)
         {
             int pSelectedIndex = SelectedIndex;
-            int vritualIndex = 0;
+            int virtualIndex = 0;
             while (pSelectedIndex != TrueIndex)
             {
-                vritualIndex++;
+                virtualIndex++;
                 if (pSelectedIndex >= InternalChildren.Count - 1)
                 {
                     pSelectedIndex = 0;
@@ -402,19 +402,19 @@ namespace hp.BRANEREX.UI.Controls
                     pSelectedIndex++;
                 }
             }
-            return vritualIndex;
+            return virtualIndex;
         }
 
         /// <summary>
         /// Same count, starting from selectedIndex instead of SelectedIndex.
         /// </summary>
-        private int ComputeVritualIndex(int trueIndex, int selectedIndex)
+        private int ComputeVirtualIndex(int trueIndex, int selectedIndex)
         {
             int pSelectedIndex = selectedIndex;
-            int vritualIndex = 0;
+            int virtualIndex = 0;
             while (pSelectedIndex != trueIndex)
             {
-                vritualIndex++;
+                virtualIndex++;
                 if (pSelectedIndex >= InternalChildren.Count - 1)
                 {
                     pSelectedIndex = 0;
@@ -424,7 +424,7 @@ namespace hp.BRANEREX.UI.Controls
                     pSelectedIndex++;
                 }
             }
-            return vritualIndex;
+            return virtualIndex;
         }
 
         private void ComputeSelectedIndex(double value)
@@ -535,11 +535,11 @@ namespace hp.BRANEREX.UI.Controls
 
                 if (item != null)
                 {
-                    var vritualIndex = ComputeVritualIndex(i);
+                    var virtualIndex = ComputeVirtualIndex(i);
                     // Slots whose forward distance is below _wrapIndex go after the center. The
                     // rest go n slots before it, n being the backward distance from the selection.
                     // Count 7, SelectedIndex 2, i 6: virtual 4, n = 2 + 7 - 6 = 3.
-                    if (vritualIndex >= _wrapIndex)
+                    if (virtualIndex >= _wrapIndex)
                     {
                         int n;
                         if (i < this.SelectedIndex)
@@ -556,7 +556,7 @@ namespace hp.BRANEREX.UI.Controls
                     }
                     else
                     {
-                        item.Arrange(new Rect(this.LocationOffset.X + vritualIndex * _w + _offsetCenterPoint,
+                        item.Arrange(new Rect(this.LocationOffset.X + virtualIndex * _w + _offsetCenterPoint,
                             this.LocationOffset.Y, _w, _panelHeight));
                     }
                 }
@@ -588,12 +588,12 @@ namespace hp.BRANEREX.UI.Controls
 
                 if (item != null)
                 {
-                    var vritualIndex = ComputeVritualIndex(i);
+                    var virtualIndex = ComputeVirtualIndex(i);
 
                     // Unlike the horizontal layout, the split depends on whether the forward slot
                     // would start past the bottom edge, not on _wrapIndex. Height 300, _h 50,
                     // center offset 125: virtual 4 starts at 325 and goes above.
-                    if (vritualIndex * _h + _offsetCenterPoint > _panelHeight)
+                    if (virtualIndex * _h + _offsetCenterPoint > _panelHeight)
                     {
                         int n;
                         if (i < this.SelectedIndex)
@@ -610,7 +610,7 @@ namespace hp.BRANEREX.UI.Controls
                     else
                     {
                         item.Arrange(new Rect(this.LocationOffset.X,
-                            this.LocationOffset.Y + vritualIndex * _h + _offsetCenterPoint, _panelWidth, _h));
+                            this.LocationOffset.Y + virtualIndex * _h + _offsetCenterPoint, _panelWidth, _h));
                     }
                 }
             }
@@ -693,8 +693,8 @@ namespace hp.BRANEREX.UI.Controls
             // wrapping, on the first assignment from -1, and for changes made by scrolling.
             if (pStackPanel._wrapIndex > -1 && oldValue != -1 && oldValue != newValue && !isInternal)
             {
-                //Vritualize the selected index
-                int vdiff = pStackPanel.ComputeVritualIndex(oldValue, newValue);
+                //Virtualize the selected index
+                int vdiff = pStackPanel.ComputeVirtualIndex(oldValue, newValue);
 
                 // vdiff is the forward distance from the new index to the old one. Beyond
                 // _wrapIndex the glide goes forward Count - vdiff items, otherwise back vdiff,

@@ -265,16 +265,16 @@ namespace hp.BRANEREX.UI.Controls
                     // SelectedIndex then does not change, so no SelectionChanged follows.
                     if (SelectedIndex == index)
                     {
-                        ItemReSelectedEventArgs ex = new ItemReSelectedEventArgs(DirectManipulationListSelector.ItemReSelectedEvent, _potentialSelectedItem);
-                        ex.Source = this;
+                        ItemReSelectedEventArgs reselectedArgs = new ItemReSelectedEventArgs(DirectManipulationListSelector.ItemReSelectedEvent, _potentialSelectedItem);
+                        reselectedArgs.Source = this;
 
-                        this.RaiseEvent(ex);
+                        this.RaiseEvent(reselectedArgs);
                     }
 
-                    ItemSelectedEventArgs exx = new ItemSelectedEventArgs(DirectManipulationListSelector.ItemSelectedEvent, _potentialSelectedItem);
-                    exx.Source = this;
+                    ItemSelectedEventArgs selectedArgs = new ItemSelectedEventArgs(DirectManipulationListSelector.ItemSelectedEvent, _potentialSelectedItem);
+                    selectedArgs.Source = this;
 
-                    this.RaiseEvent(exx);
+                    this.RaiseEvent(selectedArgs);
                     // Setting the same index does not fire the change callback; the input type is
                     // cleared all the same.
                     SetSelectedIndex(index, UserInputType.MouseLeftButtonUp);

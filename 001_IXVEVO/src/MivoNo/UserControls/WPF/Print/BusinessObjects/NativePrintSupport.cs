@@ -43,7 +43,7 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
         private int _printCopies = 1;
         private int _previewImagesCount;
         private int _currentSelectedPreviewImage;
-        private int _currentSelectedpreviewImageCounter = 1;
+        private int _currentSelectedPreviewImageCounter = 1;
         private Visibility _paperTrayVisibility = Visibility.Visible;
         private Visibility _printQualityVisibility = Visibility.Visible;
         private Visibility _paperSizeVisibility = Visibility.Visible;
@@ -656,7 +656,7 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
                 }
                 this.NotifyPropertyChanged("CurrentSelectedPreviewImage");
                 // The counter is the 1-based page number shown to the user.
-                this.CurrentSelectedpreviewImageCounter = _currentSelectedPreviewImage + 1;
+                this.CurrentSelectedPreviewImageCounter = _currentSelectedPreviewImage + 1;
                 // The shown page's IsLandscape drives orientation, so paging through mixed pages
                 // also switches the two-sided edge via IsOrientationPortrait. An empty collection
                 // leaves the orientation as it is.
@@ -669,17 +669,17 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
             }
         }
 
-        public int CurrentSelectedpreviewImageCounter
+        public int CurrentSelectedPreviewImageCounter
         {
             get
             {
-                return this._currentSelectedpreviewImageCounter;
+                return this._currentSelectedPreviewImageCounter;
 
             }
             set
             {
-                this._currentSelectedpreviewImageCounter = value;
-                this.NotifyPropertyChanged("CurrentSelectedpreviewImageCounter");
+                this._currentSelectedPreviewImageCounter = value;
+                this.NotifyPropertyChanged("CurrentSelectedPreviewImageCounter");
                 this.NotifyPropertyChanged("PaginationCount");
             }
         }
@@ -739,7 +739,7 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
                 this._paginationCount = (String)Application.Current.FindResource("str_PageNumber");
                 if (_paginationCount.Contains("strStartingPage"))
                 {
-                    _paginationCount = _paginationCount.Replace("strStartingPage", this.CurrentSelectedpreviewImageCounter.ToString());
+                    _paginationCount = _paginationCount.Replace("strStartingPage", this.CurrentSelectedPreviewImageCounter.ToString());
                 }
                 if (PreviewImageCollection != null)
                 {                    
@@ -901,7 +901,7 @@ namespace MivoNo.UserControls.WPF.Print.BusinessObjects
             // leaves CanLoadNext false.
             this.PreviewImagesCount = 1;
             this.CurrentSelectedPreviewImage = 0;
-            this.CurrentSelectedpreviewImageCounter = 1;
+            this.CurrentSelectedPreviewImageCounter = 1;
             this.CanLoadPrevious = false;
             this.CanLoadNext = false;
             this.SaveApplicationPreferences = false;

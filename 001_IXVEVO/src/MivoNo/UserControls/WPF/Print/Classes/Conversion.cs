@@ -419,13 +419,13 @@ namespace MivoNo.UserControls.WPF.Print.Classes
         /// Converts to page media size string.
         /// </summary>
         /// <param name="pageMediaSize">Size of the page media.</param>
-        internal static string ConvertToPageMediaSizeString(PageMediaSize pageMediaSize, List<PageMediaSize> northAmricanPaperSizes)
+        internal static string ConvertToPageMediaSizeString(PageMediaSize pageMediaSize, List<PageMediaSize> northAmericanPaperSizes)
         {
             // Units come from the current culture's region, but North American sizes in the list
             // always use inches.
             RegionInfo currentRegionInfo = new RegionInfo(CultureInfo.CurrentCulture.LCID);
             string convertedValue = string.Empty;
-            double dicardedHeight = 0.0, dicardedWidth = 0.0;
+            double heightDivisor = 0.0, widthDivisor = 0.0;
             string dimensionUnitString = string.Empty;
 
             //In case of international markets, the dimensions should be mentioned in millimeters
@@ -433,26 +433,26 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             {
                 // Page sizes are in 1/96-inch units, so 96 per inch and about 3.779 per millimetre
                 // (96 / 25.4). For example, A4 at 793.7 x 1122.5 shows as 210 x 297 mm.
-                dicardedHeight = 3.779;
-                dicardedWidth = 3.779;
+                heightDivisor = 3.779;
+                widthDivisor = 3.779;
                 dimensionUnitString = System.Windows.Application.Current.FindResource("str_Millimeter").ToString();
             }
             //In all other cases, the dimensions should be mentioned in 'inches'
             else
             {
-                dicardedHeight = 96;
-                dicardedWidth = 96;
+                heightDivisor = 96;
+                widthDivisor = 96;
                 dimensionUnitString = System.Windows.Application.Current.FindResource("str_Inches").ToString();
             }
 
             //However if the paper is a North American paper size, then the dimension should be mentioned 'inches'.
-            foreach (PageMediaSize supportedPaperSize in northAmricanPaperSizes)
+            foreach (PageMediaSize supportedPaperSize in northAmericanPaperSizes)
             {   
                 //Compare the paper size names in upper case; a custom size without a name matches none.
                 if ( supportedPaperSize.PageMediaSizeName.ToString().ToUpperInvariant() == pageMediaSize.PageMediaSizeName.ToString().ToUpperInvariant() )
                 {
-                    dicardedHeight = 96;
-                    dicardedWidth = 96;
+                    heightDivisor = 96;
+                    widthDivisor = 96;
                     dimensionUnitString = System.Windows.Application.Current.FindResource("str_Inches").ToString();
                     break;
                 }                    
@@ -460,7 +460,7 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             
             // Both divisors are always set to nonzero values above, so this condition always
             // holds.
-            if (dicardedHeight != 0 && dicardedWidth != 0)
+            if (heightDivisor != 0 && widthDivisor != 0)
             {
                 if (pageMediaSize.Height != null && pageMediaSize.Width != null)
                 {
@@ -469,8 +469,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 
                     // Rounds to one decimal with banker's rounding, so US Letter at 816 x 1056
                     // shows as 8.5 x 11 inches.
-                    double height = Math.Round(heightValue / dicardedHeight, 1, MidpointRounding.ToEven);
-                    double width = Math.Round(widthValue / dicardedWidth, 1, MidpointRounding.ToEven);
+                    double height = Math.Round(heightValue / heightDivisor, 1, MidpointRounding.ToEven);
+                    double width = Math.Round(widthValue / widthDivisor, 1, MidpointRounding.ToEven);
 
                     // Returns an empty string when either dimension is missing; otherwise a text
                     // like "(8.5 x 11 mm)" using the localized unit.

@@ -228,8 +228,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             PrintQueueCollection printQueues = this.localPrinter.GetPrintQueues(faxTypes);
 
             BusinessObjects.NativePrintSupport nativePrintSupport = BusinessObjects.NativePrintSupport.Instance;
-            PrintQueueCollection localAndConnectonPrintQueue1 = this.localPrinter.GetPrintQueues(new EnumeratedPrintQueueTypes[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
-            IEnumerator<PrintQueue> enumerator = localAndConnectonPrintQueue1.GetEnumerator();
+            PrintQueueCollection localAndConnectionPrintQueues = this.localPrinter.GetPrintQueues(new EnumeratedPrintQueueTypes[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
+            IEnumerator<PrintQueue> enumerator = localAndConnectionPrintQueues.GetEnumerator();
             nativePrintSupport.NativePrintersCollection = new System.Collections.ObjectModel.ObservableCollection<PrintQueue>();
 
             bool removeMatch = false;
@@ -280,7 +280,7 @@ namespace MivoNo.UserControls.WPF.Print.Classes
             }
 
             printQueues.Dispose();
-            localAndConnectonPrintQueue1.Dispose();
+            localAndConnectionPrintQueues.Dispose();
             // When no real printer is kept, the client is told NotAvailable and null is returned,
             // so callers must handle null.
             if (localPrinterCount > 0)
