@@ -269,7 +269,7 @@ namespace IXVEVO.Touch
         /// </summary>
         void Gestures_TwoTouchDown(object sender, TouchDownEventArgs e)
         {
-            ManipulableControl mc = FindManipulableParent((FrameworkElement)e.SenderPoint.SourceElement);
+            ManipulableControl mc = FindManipulableParent(e.SenderPoint.SourceElement);
 
             if (mc != null && !SelectedControls.Contains(mc))
             {
@@ -302,7 +302,7 @@ namespace IXVEVO.Touch
             if (e.FirstPoint.IsDown)
             {
                 // Each touched item is brought to the front by taking a new, higher Z value.
-                if ((mc = FindManipulableParent((FrameworkElement)e.FirstPoint.SourceElement)) != null)
+                if ((mc = FindManipulableParent(e.FirstPoint.SourceElement)) != null)
                 {
                     MaxZIndex++;
                     mc.Z = MaxZIndex;
@@ -311,7 +311,7 @@ namespace IXVEVO.Touch
 
             if (e.SecondPoint.IsDown)
             {
-                if ((mc = FindManipulableParent((FrameworkElement)e.SecondPoint.SourceElement)) != null)
+                if ((mc = FindManipulableParent(e.SecondPoint.SourceElement)) != null)
                 {
                     MaxZIndex++;
                     mc.Z = MaxZIndex;
@@ -336,14 +336,14 @@ namespace IXVEVO.Touch
             {
                 if (e.FirstPoint.IsDown)
                 {
-                    if ((mc = FindManipulableParent((FrameworkElement)e.FirstPoint.SourceElement)) != null)
+                    if ((mc = FindManipulableParent(e.FirstPoint.SourceElement)) != null)
                     {
                         SelectControl(mc);
                     }
                 }
                 else if (e.SecondPoint.IsDown)
                 {
-                    if ((mc = FindManipulableParent((FrameworkElement)e.SecondPoint.SourceElement)) != null)
+                    if ((mc = FindManipulableParent(e.SecondPoint.SourceElement)) != null)
                     {
                         SelectControl(mc);
                     }
@@ -361,7 +361,7 @@ namespace IXVEVO.Touch
                 // outside any item; the lookup then returns null and that move is skipped.
                 try
                 {
-                    mc = FindManipulableParent((FrameworkElement)e.SenderPoint.SourceElement);
+                    mc = FindManipulableParent(e.SenderPoint.SourceElement);
                     mc.ScaledX += e.SenderPoint.PositionChanged.X;
                     mc.ScaledY += e.SenderPoint.PositionChanged.Y;
                 }
@@ -392,7 +392,7 @@ namespace IXVEVO.Touch
                         ctrl.CreateMomentum(e.Momentum.Angle, e.Momentum.Movement, new Point(this.ActualWidth, this.ActualHeight));
                     }
                 }
-                else if ((mc = FindManipulableParent((FrameworkElement)e.SenderPoint.SourceElement)) != null)
+                else if ((mc = FindManipulableParent(e.SenderPoint.SourceElement)) != null)
                 {
                     // A single item gets momentum from its own finger's last movement, with an
                     // angle of 0.

@@ -163,33 +163,33 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                             // handler then pulls any overscroll back into range.
                             if (_lastPosition.X != Mouse.GetPosition(this).X)
                             {
-                                double num = _totalItemExtent / InternalChildren.Count;
+                                double averageItemExtent = _totalItemExtent / InternalChildren.Count;
                                 // Projects the release into a landing offset. The last frame's
                                 // movement is multiplied by 10 and applied to the current offset,
                                 // and the result is expressed in average item lengths. Example:
-                                // items totalling 500 across 5 children give num = 100. With
+                                // items totalling 500 across 5 children give averageItemExtent = 100. With
                                 // LocationOffset -130 and a last-frame move of 3 px toward the
-                                // start, temp = (-130 - 30) / 100 = -1.6.
-                                double temp = ((LocationOffset - (_lastPosition.X - Mouse.GetPosition(this).X) * 10) / num);
+                                // start, landingOffset = (-130 - 30) / 100 = -1.6.
+                                double landingOffset = ((LocationOffset - (_lastPosition.X - Mouse.GetPosition(this).X) * 10) / averageItemExtent);
 
                                 // Rounds to a whole number of average item lengths so the list
                                 // snaps to an item edge. In the example, -1.6 rounds to -2, giving
                                 // -200.
-                                temp = num * System.Math.Round(temp);
+                                landingOffset = averageItemExtent * System.Math.Round(landingOffset);
 
                                 // Keeps the landing offset between 0 (first item at the start) and
                                 // DesiredSize.Width - _totalItemExtent (last item at the end).
-                                if (temp > 0)
+                                if (landingOffset > 0)
                                 {
                                     TargetOffset = 0.0;
                                 }
-                                else if (temp < DesiredSize.Width - _totalItemExtent)
+                                else if (landingOffset < DesiredSize.Width - _totalItemExtent)
                                 {
                                     TargetOffset = DesiredSize.Width - _totalItemExtent;
                                 }
                                 else 
                                 {
-                                    TargetOffset = temp;
+                                    TargetOffset = landingOffset;
                                 }   
                             }
                             else
@@ -200,27 +200,27 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                         case Orientation.Vertical:
                             if (_lastPosition.Y != Mouse.GetPosition(this).Y)
                             {
-                                double num = _totalItemExtent / InternalChildren.Count;
+                                double averageItemExtent = _totalItemExtent / InternalChildren.Count;
                                 // Same projection as the horizontal case, using Y positions.
-                                // Example: num 100, offset -130 and a 3 px last-frame move give
+                                // Example: averageItemExtent 100, offset -130 and a 3 px last-frame move give
                                 // -1.6, which rounds to -200.
-                                double temp = ((LocationOffset - (_lastPosition.Y - Mouse.GetPosition(this).Y) * 10) / num);
+                                double landingOffset = ((LocationOffset - (_lastPosition.Y - Mouse.GetPosition(this).Y) * 10) / averageItemExtent);
 
-                                temp = num * System.Math.Round(temp);
+                                landingOffset = averageItemExtent * System.Math.Round(landingOffset);
 
                                 // Keeps the landing offset between 0 and DesiredSize.Height -
                                 // _totalItemExtent.
-                                if (temp > 0)
+                                if (landingOffset > 0)
                                 {
                                     TargetOffset = 0.0;
                                 }
-                                else if (temp < DesiredSize.Height - _totalItemExtent)
+                                else if (landingOffset < DesiredSize.Height - _totalItemExtent)
                                 {
                                     TargetOffset = DesiredSize.Height - _totalItemExtent;
                                 }
                                 else
                                 {
-                                    TargetOffset = temp;
+                                    TargetOffset = landingOffset;
                                 }
                             }
                             else
@@ -247,7 +247,7 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
             {
                 if (_isDragging == true)
                 {
-                    double num;
+                    double mousePosition;
                     // Until the pointer has moved more than MovementThreshold (2 px by default) on
                     // either axis from the press point, nothing scrolls. A plain tap therefore
                     // leaves the list still.
@@ -267,8 +267,8 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                         switch (Orientation)
                         {
                             case Orientation.Horizontal:
-                                num = Mouse.GetPosition(this).X;
-                                _speed = _lastPosition.X - num;
+                                mousePosition = Mouse.GetPosition(this).X;
+                                _speed = _lastPosition.X - mousePosition;
                                 
                                 // Rubber band: a move that would carry the offset past either end
                                 // is applied at only 10% of its size, so overscroll resists the
@@ -285,8 +285,8 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                                 }
                                 break;
                             case Orientation.Vertical:
-                                num = Mouse.GetPosition(this).Y;
-                                _speed = _lastPosition.Y - num;
+                                mousePosition = Mouse.GetPosition(this).Y;
+                                _speed = _lastPosition.Y - mousePosition;
                                 // Same rubber band as the horizontal case: moves past either end
                                 // are applied at only 10%.
                                 if (((LocationOffset - _speed) > 0 && _speed < 0) ||
@@ -521,7 +521,7 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
             /// <returns>The size that is required to arrange the child content.</returns>
             protected override Size ArrangeOverride(Size finalSize)
             {
-                double num = 0;
+                double nextLocation = 0;
                 Point childLocation = new Point(0, 0);
 
                 // A single child is pinned at location 0 and the offset is reset, so it cannot
@@ -541,14 +541,14 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                             #region Horizontal
                             for (int i = 0; i < InternalChildren.Count; i++)
                             {
-                                UIElement item = (UIElement)InternalChildren[i];
+                                UIElement item = InternalChildren[i];
                                 if (item != null)
                                 {
                                     // Children are placed end to end at the running sum of desired
                                     // widths. Widths 80, 120 and 100 give X = 0, 80 and 200.
-                                    item.SetValue(ChildLocationProperty, new Point(num, 0));
+                                    item.SetValue(ChildLocationProperty, new Point(nextLocation, 0));
 
-                                    num += item.DesiredSize.Width;
+                                    nextLocation += item.DesiredSize.Width;
                                 }
                             }
                             #endregion
@@ -557,14 +557,14 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                             #region Vertical
                             for (int i = 0; i < InternalChildren.Count; i++)
                             {
-                                UIElement item = (UIElement)InternalChildren[i];
+                                UIElement item = InternalChildren[i];
                                 if (item != null)
                                 {
                                     // Same stacking using desired heights: heights 80, 120 and 100
                                     // give Y = 0, 80 and 200.
-                                    item.SetValue(ChildLocationProperty, new Point(0, num));
+                                    item.SetValue(ChildLocationProperty, new Point(0, nextLocation));
 
-                                    num += item.DesiredSize.Height;
+                                    nextLocation += item.DesiredSize.Height;
                                 }
                             }
                             #endregion
@@ -573,7 +573,7 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                             break;
                     }
                     
-                    num = 0;
+                    nextLocation = 0;
                     _childLocationInvalidated = false;
                 }
 
@@ -664,7 +664,7 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                             // The fade scale is the average item width. Because of this,
                             // ShowingListBegin and ShowingListEnd reach their cap of 1 after
                             // scrolling EdgeItemFadeNumber of one item.
-                            double ItemWidth = (double) _totalItemExtent / (double) InternalChildren.Count;
+                            double ItemWidth = _totalItemExtent / InternalChildren.Count;
 
                             if (LocationOffset >= 0)
                             {
@@ -699,7 +699,7 @@ namespace MivoNo.UserControls.WPF.Print.Customized_Controls
                         else
                         {
                             // The same scale as horizontally, the average item height.
-                            double ItemHeight = (double) _totalItemExtent / (double) InternalChildren.Count;
+                            double ItemHeight = _totalItemExtent / InternalChildren.Count;
 
                             if (LocationOffset >= 0)
                             {

@@ -18,7 +18,7 @@ namespace MivoNo.UserControls.WPF.Print.Exception_Handling
 		{
 			try
 			{
-				string value = "Application Name:Integrated Printing Application\n Exception Type:" + excep.GetType().ToString() + "\n" + excep.StackTrace;
+				string entry = "Application Name:Integrated Printing Application\n Exception Type:" + excep.GetType().ToString() + "\n" + excep.StackTrace;
 				if (!Directory.Exists(strDirectoryPathName))
 				{
 					Directory.CreateDirectory(strDirectoryPathName);
@@ -37,20 +37,20 @@ namespace MivoNo.UserControls.WPF.Print.Exception_Handling
 						stringBuilder.Append(streamReader.ReadToEnd());
 						// Searches with the same MM/dd/yyyy format as each entry header, so the
 						// first entry from two days ago can be located.
-						int num = stringBuilder.ToString().IndexOf(DateTime.Now.AddDays(-2.0).ToString("MM/dd/yyyy"));
+						int twoDaysAgoIndex = stringBuilder.ToString().IndexOf(DateTime.Now.AddDays(-2.0).ToString("MM/dd/yyyy"));
 						// Greater than zero, not zero or more: when the match is at the start
 						// nothing needs trimming, and when there is no match (-1) the whole file
 						// is kept.
-						if (num > 0)
+						if (twoDaysAgoIndex > 0)
 						{
-							stringBuilder.Remove(0, num);
+							stringBuilder.Remove(0, twoDaysAgoIndex);
 						}
 					}
 					streamReader.Close();
 					streamReader.Dispose();
 				}
 				stringBuilder.Append(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + Environment.NewLine);
-				stringBuilder.Append(value + Environment.NewLine);
+				stringBuilder.Append(entry + Environment.NewLine);
 				stringBuilder.Append("---------------------------------------------------------------------------------------------------" + Environment.NewLine);
 				// Rewrites the whole file each time, so the trimmed older text is dropped.
 				File.WriteAllText(strLogPathName, stringBuilder.ToString());
