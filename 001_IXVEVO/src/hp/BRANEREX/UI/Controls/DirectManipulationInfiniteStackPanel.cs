@@ -19,8 +19,8 @@ namespace hp.BRANEREX.UI.Controls
         /// Largest child size including margins. These only ever grow, so removing a large child
         /// leaves the slot size unchanged.
         /// </summary>
-        private double _w;
-        private double _h;
+        private double _slotWidth;
+        private double _slotHeight;
 
         private double _panelWidth;
         private double _panelHeight;
@@ -148,14 +148,14 @@ namespace hp.BRANEREX.UI.Controls
                 }
 
                 // Fling: the last frame's pointer delta times 10 gives the throw, rounded so the
-                // glide ends on an item boundary. _w 100, LocationOffset.X 20, delta -8: round(100
+                // glide ends on an item boundary. _slotWidth 100, LocationOffset.X 20, delta -8: round(100
                 // / 100) = 1, i = 100, TargetOffset.X = -80, so the offset rises by 80 to 100, one
                 // full item.
                 if (_moved)
                 {
                     if (_lastPosition.X != Mouse.GetPosition(this).X)
                     {
-                        var i = _w * Math.Round((LocationOffset.X - (_lastPosition.X - Mouse.GetPosition(this).X) * 10) / _w);
+                        var i = _slotWidth * Math.Round((LocationOffset.X - (_lastPosition.X - Mouse.GetPosition(this).X) * 10) / _slotWidth);
                         this.TargetOffset = new Point(-i + LocationOffset.X, TargetOffset.Y);
                     }
                     else
@@ -169,7 +169,7 @@ namespace hp.BRANEREX.UI.Controls
                     // consumes the matching one.
                     if (_lastPosition.Y != Mouse.GetPosition(this).Y)
                     {
-                        var j = _h * Math.Round((LocationOffset.Y - (_lastPosition.Y - Mouse.GetPosition(this).Y) * 10) / _h);
+                        var j = _slotHeight * Math.Round((LocationOffset.Y - (_lastPosition.Y - Mouse.GetPosition(this).Y) * 10) / _slotHeight);
                         this.TargetOffset = new Point(TargetOffset.X, -j + LocationOffset.Y);
                     }
                     else
@@ -291,13 +291,13 @@ namespace hp.BRANEREX.UI.Controls
             {
                 item.Measure(availableSize);
 
-                if (_w < item.DesiredSize.Width + item.Margin.Left + item.Margin.Right)
+                if (_slotWidth < item.DesiredSize.Width + item.Margin.Left + item.Margin.Right)
                 {
-                    _w = item.DesiredSize.Width + item.Margin.Left + item.Margin.Right;
+                    _slotWidth = item.DesiredSize.Width + item.Margin.Left + item.Margin.Right;
                 }
-                if (_h < item.DesiredSize.Height + item.Margin.Top + item.Margin.Bottom)
+                if (_slotHeight < item.DesiredSize.Height + item.Margin.Top + item.Margin.Bottom)
                 {
-                    _h = item.DesiredSize.Height + item.Margin.Top + item.Margin.Bottom;
+                    _slotHeight = item.DesiredSize.Height + item.Margin.Top + item.Margin.Bottom;
                 }
             }
 
@@ -305,11 +305,11 @@ namespace hp.BRANEREX.UI.Controls
             {
                 case Orientation.Horizontal:
                     _centerPoint = availableSize.Width * 0.5;
-                    _offsetCenterPoint = _centerPoint - _w * 0.5;
+                    _offsetCenterPoint = _centerPoint - _slotWidth * 0.5;
 
                     // Wraps when all slots together are longer than the panel. With 7 items
                     // _wrapIndex is 4: 4 slots from the center forward and 3 behind it.
-                    if (InternalChildren.Count * _w > availableSize.Width)
+                    if (InternalChildren.Count * _slotWidth > availableSize.Width)
                     {
                         _wrapIndex = (int)Math.Ceiling(InternalChildren.Count * 0.5);
                     }
@@ -320,9 +320,9 @@ namespace hp.BRANEREX.UI.Controls
                     break;
                 case Orientation.Vertical:
                     _centerPoint = availableSize.Height * 0.5;
-                    _offsetCenterPoint = _centerPoint - _h * 0.5;
+                    _offsetCenterPoint = _centerPoint - _slotHeight * 0.5;
 
-                    if (InternalChildren.Count * _h > availableSize.Height)
+                    if (InternalChildren.Count * _slotHeight > availableSize.Height)
                     {
                         _wrapIndex = (int)Math.Ceiling(InternalChildren.Count * 0.5);
                     }
@@ -342,11 +342,11 @@ namespace hp.BRANEREX.UI.Controls
             // On an unbounded axis the panel asks for one slot's size.
             if (Double.IsInfinity(availableSize.Width))
             {
-                availableSize.Width = _panelWidth = _w;
+                availableSize.Width = _panelWidth = _slotWidth;
             }
             if (Double.IsInfinity(availableSize.Height))
             {
-                availableSize.Height = _panelHeight = _h;
+                availableSize.Height = _panelHeight = _slotHeight;
             }
 
             return availableSize;
@@ -382,15 +382,15 @@ namespace hp.BRANEREX.UI.Controls
         }
 
         /// <summary>
-        /// Forward steps from SelectedIndex to TrueIndex, wrapping past the end. Count 5,
-        /// SelectedIndex 3, TrueIndex 1 gives 3 (3, 4, 0, 1). A SelectedIndex at or past the end
+        /// Forward steps from SelectedIndex to trueIndex, wrapping past the end. Count 5,
+        /// SelectedIndex 3, trueIndex 1 gives 3 (3, 4, 0, 1). A SelectedIndex at or past the end
         /// wraps to 0 on its first step.
         /// </summary>
-        private int ComputeVirtualIndex(int TrueIndex)
+        private int ComputeVirtualIndex(int trueIndex)
         {
             int pSelectedIndex = SelectedIndex;
             int virtualIndex = 0;
-            while (pSelectedIndex != TrueIndex)
+            while (pSelectedIndex != trueIndex)
             {
                 virtualIndex++;
                 if (pSelectedIndex >= InternalChildren.Count - 1)
@@ -443,13 +443,13 @@ namespace hp.BRANEREX.UI.Controls
         private void ComputeSelectedIndexForHorizontalLayout(double value)
         {
             // % keeps value's sign and caps a step below one item width, so the selection moves at
-            // most one item per call: _w 100, value 250 gives v 50.
-            var v = value % _w;
+            // most one item per call: _slotWidth 100, value 250 gives v 50.
+            var v = value % _slotWidth;
 
             // Past half an item, the neighbour is nearer the center. The index steps, wrapping at
-            // both ends, and the offset shifts by one width to stay within ±_w/2. _w 100, offset
+            // both ends, and the offset shifts by one width to stay within ±_slotWidth/2. _slotWidth 100, offset
             // 40, v -20: 60 > 50, index -1, offset -40.
-            if (this.LocationOffset.X - v > _w * 0.5)
+            if (this.LocationOffset.X - v > _slotWidth * 0.5)
             {
                 _internal = true;
 
@@ -462,9 +462,9 @@ namespace hp.BRANEREX.UI.Controls
                     SelectedIndex -= 1;
                 }
 
-                this.LocationOffset = new Point((this.LocationOffset.X - v) - _w, this.LocationOffset.Y);
+                this.LocationOffset = new Point((this.LocationOffset.X - v) - _slotWidth, this.LocationOffset.Y);
             }
-            else if (this.LocationOffset.X - v < -_w * 0.5)
+            else if (this.LocationOffset.X - v < -_slotWidth * 0.5)
             {
                 _internal = true;
 
@@ -477,7 +477,7 @@ namespace hp.BRANEREX.UI.Controls
                     SelectedIndex += 1;
                 }
 
-                this.LocationOffset = new Point((this.LocationOffset.X - v) + _w, this.LocationOffset.Y);
+                this.LocationOffset = new Point((this.LocationOffset.X - v) + _slotWidth, this.LocationOffset.Y);
             }
             else
             {
@@ -488,9 +488,9 @@ namespace hp.BRANEREX.UI.Controls
 
         private void ComputeSelectedIndexForVerticalLayout(double value)
         {
-            // Same rules as the horizontal case, on Y with _h.
-            var v = value % _h;
-            if (this.LocationOffset.Y - v > _h * 0.5)
+            // Same rules as the horizontal case, on Y with _slotHeight.
+            var v = value % _slotHeight;
+            if (this.LocationOffset.Y - v > _slotHeight * 0.5)
             {
                 _internal = true;
 
@@ -503,9 +503,9 @@ namespace hp.BRANEREX.UI.Controls
                     SelectedIndex -= 1;
                 }
 
-                this.LocationOffset = new Point(this.LocationOffset.X, (this.LocationOffset.Y - v) - _h);
+                this.LocationOffset = new Point(this.LocationOffset.X, (this.LocationOffset.Y - v) - _slotHeight);
             }
-            else if (this.LocationOffset.Y - v < -_h * 0.5)
+            else if (this.LocationOffset.Y - v < -_slotHeight * 0.5)
             {
                 _internal = true;
 
@@ -518,7 +518,7 @@ namespace hp.BRANEREX.UI.Controls
                     SelectedIndex += 1;
                 }
 
-                this.LocationOffset = new Point(this.LocationOffset.X, (this.LocationOffset.Y - v) + _h);
+                this.LocationOffset = new Point(this.LocationOffset.X, (this.LocationOffset.Y - v) + _slotHeight);
             }
             else
             {
@@ -551,13 +551,13 @@ namespace hp.BRANEREX.UI.Controls
                             n = this.SelectedIndex + (InternalChildren.Count - i);
                         }
 
-                        item.Arrange(new Rect(this.LocationOffset.X + _offsetCenterPoint - n * _w,
-                            this.LocationOffset.Y, _w, _panelHeight));
+                        item.Arrange(new Rect(this.LocationOffset.X + _offsetCenterPoint - n * _slotWidth,
+                            this.LocationOffset.Y, _slotWidth, _panelHeight));
                     }
                     else
                     {
-                        item.Arrange(new Rect(this.LocationOffset.X + virtualIndex * _w + _offsetCenterPoint,
-                            this.LocationOffset.Y, _w, _panelHeight));
+                        item.Arrange(new Rect(this.LocationOffset.X + virtualIndex * _slotWidth + _offsetCenterPoint,
+                            this.LocationOffset.Y, _slotWidth, _panelHeight));
                     }
                 }
             }
@@ -567,7 +567,7 @@ namespace hp.BRANEREX.UI.Controls
         {
             // Centers the whole row and ignores LocationOffset: center 200 with 3 items of 100
             // starts at 50.
-            double translationX = _centerPoint - this.InternalChildren.Count * _w * 0.5;
+            double translationX = _centerPoint - this.InternalChildren.Count * _slotWidth * 0.5;
 
             for (int i = 0; i < InternalChildren.Count; i++)
             {
@@ -575,7 +575,7 @@ namespace hp.BRANEREX.UI.Controls
 
                 if (item != null)
                 {
-                    item.Arrange(new Rect(translationX + i * _w, 0, _w, _panelHeight));
+                    item.Arrange(new Rect(translationX + i * _slotWidth, 0, _slotWidth, _panelHeight));
                 }
             }
         }
@@ -591,9 +591,9 @@ namespace hp.BRANEREX.UI.Controls
                     var virtualIndex = ComputeVirtualIndex(i);
 
                     // Unlike the horizontal layout, the split depends on whether the forward slot
-                    // would start past the bottom edge, not on _wrapIndex. Height 300, _h 50,
+                    // would start past the bottom edge, not on _wrapIndex. Height 300, _slotHeight 50,
                     // center offset 125: virtual 4 starts at 325 and goes above.
-                    if (virtualIndex * _h + _offsetCenterPoint > _panelHeight)
+                    if (virtualIndex * _slotHeight + _offsetCenterPoint > _panelHeight)
                     {
                         int n;
                         if (i < this.SelectedIndex)
@@ -605,12 +605,12 @@ namespace hp.BRANEREX.UI.Controls
                             n = this.SelectedIndex + (InternalChildren.Count - i);
                         }
 
-                        item.Arrange(new Rect(this.LocationOffset.X, this.LocationOffset.Y + _offsetCenterPoint - n * _h, _panelWidth, _h));
+                        item.Arrange(new Rect(this.LocationOffset.X, this.LocationOffset.Y + _offsetCenterPoint - n * _slotHeight, _panelWidth, _slotHeight));
                     }
                     else
                     {
                         item.Arrange(new Rect(this.LocationOffset.X,
-                            this.LocationOffset.Y + virtualIndex * _h + _offsetCenterPoint, _panelWidth, _h));
+                            this.LocationOffset.Y + virtualIndex * _slotHeight + _offsetCenterPoint, _panelWidth, _slotHeight));
                     }
                 }
             }
@@ -618,7 +618,7 @@ namespace hp.BRANEREX.UI.Controls
 
         private void DoNonWrappingVerticalLayout()
         {
-            double translationY = _centerPoint - this.InternalChildren.Count * _h * 0.5;
+            double translationY = _centerPoint - this.InternalChildren.Count * _slotHeight * 0.5;
 
             for (int i = 0; i < InternalChildren.Count; i++)
             {
@@ -626,7 +626,7 @@ namespace hp.BRANEREX.UI.Controls
 
                 if (item != null)
                 {
-                    item.Arrange(new Rect(0, translationY + i * _h, _panelWidth, _h));
+                    item.Arrange(new Rect(0, translationY + i * _slotHeight, _panelWidth, _slotHeight));
                 }
             }
         }
@@ -706,12 +706,12 @@ namespace hp.BRANEREX.UI.Controls
                         if (vdiff > pStackPanel._wrapIndex)
                         {
                             pStackPanel.TargetOffset =
-                                new Point((pStackPanel.InternalChildren.Count - vdiff) * pStackPanel._w + pStackPanel.TargetOffset.X,
+                                new Point((pStackPanel.InternalChildren.Count - vdiff) * pStackPanel._slotWidth + pStackPanel.TargetOffset.X,
                                 pStackPanel.TargetOffset.Y);
                         }
                         else
                         {
-                            pStackPanel.TargetOffset = new Point(-vdiff * pStackPanel._w + pStackPanel.TargetOffset.X,
+                            pStackPanel.TargetOffset = new Point(-vdiff * pStackPanel._slotWidth + pStackPanel.TargetOffset.X,
                                 pStackPanel.TargetOffset.Y);
                         }
                         break;
@@ -719,11 +719,11 @@ namespace hp.BRANEREX.UI.Controls
                         if (vdiff > pStackPanel._wrapIndex)
                         {
                             pStackPanel.TargetOffset = new Point(pStackPanel.TargetOffset.X,
-                                (pStackPanel.InternalChildren.Count - vdiff) * pStackPanel._h + pStackPanel.TargetOffset.Y);
+                                (pStackPanel.InternalChildren.Count - vdiff) * pStackPanel._slotHeight + pStackPanel.TargetOffset.Y);
                         }
                         else
                         {
-                            pStackPanel.TargetOffset = new Point(pStackPanel.TargetOffset.X, -vdiff * pStackPanel._h + pStackPanel.TargetOffset.Y);
+                            pStackPanel.TargetOffset = new Point(pStackPanel.TargetOffset.X, -vdiff * pStackPanel._slotHeight + pStackPanel.TargetOffset.Y);
                         }
                         break;
                 }
