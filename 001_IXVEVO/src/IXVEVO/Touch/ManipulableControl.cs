@@ -489,14 +489,14 @@ namespace IXVEVO.Touch
         }
 
         /// <summary>
-        /// Moves toward zero by stepamt without crossing it. For example, 1.0 with step 2.8 gives
+        /// Moves toward zero by step without crossing it. For example, 1.0 with step 2.8 gives
         /// 0, and -5 gives -2.2.
         /// </summary>
-        private static double ApproachZero(double original, double stepamt)
+        private static double ApproachZero(double original, double step)
         {
             if (original > 0)
             {
-                original -= stepamt;
+                original -= step;
                 if (original < 0)
                 {
                     original = 0;
@@ -504,7 +504,7 @@ namespace IXVEVO.Touch
             }
             else if (original < 0)
             {
-                original += stepamt;
+                original += step;
                 if (original > 0)
                 {
                     original = 0;
@@ -513,7 +513,7 @@ namespace IXVEVO.Touch
             return original;
         }
 
-        private static Point ApproachZero(Point original, double stepamt)
+        private static Point ApproachZero(Point original, double step)
         {
             double theta;
             bool bothAxesMoving = original.X != 0 && original.Y != 0;
@@ -528,8 +528,8 @@ namespace IXVEVO.Touch
                 // With X at 0, all of the deceleration goes to Y.
                 theta = Math.PI / 2;
             }
-            double addX = stepamt * Math.Cos(theta);
-            double addY = stepamt * Math.Sin(theta);
+            double addX = step * Math.Cos(theta);
+            double addY = step * Math.Sin(theta);
             original.X = ApproachZero(original.X, addX);
             original.Y = ApproachZero(original.Y, addY);
 

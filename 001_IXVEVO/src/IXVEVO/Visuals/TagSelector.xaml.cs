@@ -357,10 +357,10 @@ namespace IXVEVO.Visuals {
                     data.ImagePaths[0] = file;
                 } else {
                     // Add image
-                    string[] newarr = new string[data.ImagePaths.Length + 1];
-                    data.ImagePaths.CopyTo(newarr, 0);
-                    newarr[data.ImagePaths.Length] = file;
-                    data.ImagePaths = newarr;
+                    string[] newPaths = new string[data.ImagePaths.Length + 1];
+                    data.ImagePaths.CopyTo(newPaths, 0);
+                    newPaths[data.ImagePaths.Length] = file;
+                    data.ImagePaths = newPaths;
                 }
             }
             // NumImages counts every tagged image, even though the preview paths stop at four.
@@ -452,11 +452,11 @@ namespace IXVEVO.Visuals {
         public void ShowSubSelector() {
             // Allows 80 per thumbnail, capped at 575. For example, 3 images give 240, and 8 images
             // give 575.
-            double newwidth = Math.Min((SubSelector.Count * (80)), 575);
+            double newWidth = Math.Min((SubSelector.Count * (80)), 575);
 
             // Animate the canvas
             Storyboard sb = (Storyboard)TryFindResource("ShowSubSelector");
-            (sb.Children[2] as DoubleAnimation).To = newwidth;
+            (sb.Children[2] as DoubleAnimation).To = newWidth;
             // Children[2] is the Width animation in the ShowSubSelector resource, so reordering
             // that storyboard's children breaks this.
             sb.Begin(this);

@@ -135,7 +135,7 @@ namespace IXVEVO.Visuals
                     return false;
                 }
 
-                Point orgin = new Point(0, 0);
+                Point origin = new Point(0, 0);
 
                 FrameworkElement child = (FrameworkElement)this._visibleItems[0];
                 FrameworkElement lastChild = (FrameworkElement)this._visibleItems[this._visibleItems.Count - 1];
@@ -149,11 +149,11 @@ namespace IXVEVO.Visuals
                         // before the far edge. In every other case _scrollable alone decides.
                         if (this.FirstDataIndex == 0 && this.LastDataIndex == this.ItemData.Count - 1)
                         {
-                            Point firstTop = child.TranslatePoint(orgin, this.Scroller);
+                            Point firstTop = child.TranslatePoint(origin, this.Scroller);
 
                             if (firstTop.Y > 0)
                             {
-                                Point lastEnd = lastChild.TranslatePoint(orgin, this.Scroller);
+                                Point lastEnd = lastChild.TranslatePoint(origin, this.Scroller);
 
                                 return ((lastEnd.Y + lastChild.ActualHeight >= this.Scroller.ActualHeight) ? true : false);
                             }
@@ -168,11 +168,11 @@ namespace IXVEVO.Visuals
                     {
                         if (this.FirstDataIndex == 0 && this.LastDataIndex == this.ItemData.Count - 1)
                         {
-                            Point firstTop = child.TranslatePoint(orgin, this.Scroller);
+                            Point firstTop = child.TranslatePoint(origin, this.Scroller);
 
                             if (firstTop.X > 0)
                             {
-                                Point lastEnd = lastChild.TranslatePoint(orgin, this.Scroller);
+                                Point lastEnd = lastChild.TranslatePoint(origin, this.Scroller);
 
                                 return ((lastEnd.X + lastChild.ActualWidth >= this.Scroller.ActualWidth) ? true : false);
                             }
@@ -284,7 +284,7 @@ namespace IXVEVO.Visuals
                     return true;
                 }
 
-                Point orgin = new Point(0, 0);
+                Point origin = new Point(0, 0);
 
                 // Room at the front means the third item's trailing edge is still below the
                 // viewport top and more data exists before the first item shown.
@@ -292,7 +292,7 @@ namespace IXVEVO.Visuals
 
                 if (this.Orientation == System.Windows.Controls.Orientation.Vertical)
                 {
-                    Point thirdTop = third.TranslatePoint(orgin, this.Scroller);
+                    Point thirdTop = third.TranslatePoint(origin, this.Scroller);
 
                     if (thirdTop.Y + third.ActualHeight > 0 && this.FirstDataIndex != 0)
                     {
@@ -301,7 +301,7 @@ namespace IXVEVO.Visuals
                 }
                 else
                 {
-                    Point thirdLeft = third.TranslatePoint(orgin, this.Scroller);
+                    Point thirdLeft = third.TranslatePoint(origin, this.Scroller);
 
                     if (thirdLeft.X + third.ActualWidth > 0 && this.FirstDataIndex != 0)
                     {
@@ -325,7 +325,7 @@ namespace IXVEVO.Visuals
                     return true;
                 }
 
-                Point orgin = new Point(0, 0);
+                Point origin = new Point(0, 0);
 
                 // Room at the back means the third item from the end starts before the viewport's
                 // far edge and data remains after the last item shown.
@@ -333,7 +333,7 @@ namespace IXVEVO.Visuals
 
                 if (this.Orientation == System.Windows.Controls.Orientation.Vertical)
                 {
-                    Point thirdBottom = third.TranslatePoint(orgin, this.Scroller);
+                    Point thirdBottom = third.TranslatePoint(origin, this.Scroller);
 
                     if (thirdBottom.Y < this.Scroller.ActualHeight && this.LastDataIndex != this.ItemData.Count - 1)
                     {
@@ -342,7 +342,7 @@ namespace IXVEVO.Visuals
                 }
                 else
                 {
-                    Point thirdRight = third.TranslatePoint(orgin, this.Scroller);
+                    Point thirdRight = third.TranslatePoint(origin, this.Scroller);
 
                     if (thirdRight.X < this.Scroller.ActualWidth && this.LastDataIndex != this.ItemData.Count - 1)
                     {
@@ -1079,7 +1079,7 @@ namespace IXVEVO.Visuals
 
                 ListBoxItem lastChild = (ListBoxItem)this._visibleItems[this._visibleItems.Count - 1];
 
-                Point orgin = new Point(0, 0);
+                Point origin = new Point(0, 0);
 
                 if (this.Orientation == System.Windows.Controls.Orientation.Vertical)
                 {
@@ -1091,7 +1091,7 @@ namespace IXVEVO.Visuals
                     {
                         // A positive distance moves toward the start, so it always scrolls
                         // normally. Loaded items past the end also allow a normal scroll.
-                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(orgin, this.Scroller).Y + lastChild.ActualHeight > this.Scroller.ActualHeight + DESELECT_THRESHOLD)
+                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(origin, this.Scroller).Y + lastChild.ActualHeight > this.Scroller.ActualHeight + DESELECT_THRESHOLD)
                         {
                             this.Scroller.ScrollToVerticalOffset(this.Scroller.VerticalOffset - distance);
                         }
@@ -1131,7 +1131,7 @@ namespace IXVEVO.Visuals
                 {
                     if (this.Scroller.HorizontalOffset - distance > 0)
                     {
-                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(orgin, this.Scroller).X + lastChild.ActualWidth > this.Scroller.ActualWidth + DESELECT_THRESHOLD)
+                        if (distance > 0 || this.LastDataIndex < this.ItemData.Count - 1 || lastChild.TranslatePoint(origin, this.Scroller).X + lastChild.ActualWidth > this.Scroller.ActualWidth + DESELECT_THRESHOLD)
                         {
                             this.Scroller.ScrollToHorizontalOffset(this.Scroller.HorizontalOffset - distance);
                         }
@@ -1208,15 +1208,15 @@ namespace IXVEVO.Visuals
                             {
                                 if (this.FirstDataIndex <= index && index <= this.LastDataIndex)
                                 {
-                                    Point orgin = new Point(0, 0);
+                                    Point origin = new Point(0, 0);
 
                                     // Get the item's top.
-                                    Point itemTop = this._visibleItems[index - this.FirstDataIndex].TranslatePoint(orgin, this.Scroller);
+                                    Point itemTop = this._visibleItems[index - this.FirstDataIndex].TranslatePoint(origin, this.Scroller);
 
                                     FrameworkElement chosenLastChild = (FrameworkElement)this._visibleItems[this._visibleItems.Count - 1];
 
-                                    Point lastChildTop = chosenLastChild.TranslatePoint(orgin, this.Scroller);
-                                    Point firstChildTop = this._visibleItems[0].TranslatePoint(orgin, this.Scroller);
+                                    Point lastChildTop = chosenLastChild.TranslatePoint(origin, this.Scroller);
+                                    Point firstChildTop = this._visibleItems[0].TranslatePoint(origin, this.Scroller);
 
                                     if (this.Orientation == System.Windows.Controls.Orientation.Vertical)
                                     {
@@ -1372,8 +1372,8 @@ namespace IXVEVO.Visuals
 
                                     if (this.LastDataIndex == this.ItemData.Count - 1)
                                     {
-                                        Point lastleft = this._visibleItems[this._visibleItems.Count - 1].TranslatePoint(new Point(0, 0), this.Scroller);
-                                        if (lastleft.X + ((FrameworkElement)this._visibleItems[this._visibleItems.Count - 1]).ActualWidth < this.Scroller.ActualWidth)
+                                        Point lastLeft = this._visibleItems[this._visibleItems.Count - 1].TranslatePoint(new Point(0, 0), this.Scroller);
+                                        if (lastLeft.X + ((FrameworkElement)this._visibleItems[this._visibleItems.Count - 1]).ActualWidth < this.Scroller.ActualWidth)
                                         {
                                             this.Momentum /= 4;
                                         }
@@ -1776,7 +1776,7 @@ namespace IXVEVO.Visuals
             ListBoxItem lastFrontChild = (ListBoxItem)this._visibleItems[0];
             ListBoxItem lastBackChild = (ListBoxItem)this._visibleItems[this._visibleItems.Count - 1];
 
-            Point orgin = new Point(0, 0);
+            Point origin = new Point(0, 0);
 
             ListBoxItem thirdFrontChild;
             ListBoxItem thirdBackChild;
@@ -1801,7 +1801,7 @@ namespace IXVEVO.Visuals
                     if (this.LastDataIndex < this.ItemData.Count - 1)
                     {
                         // Determine if we need a new item.
-                        Point frontThirdTop = thirdFrontChild.TranslatePoint(orgin, this.Scroller);
+                        Point frontThirdTop = thirdFrontChild.TranslatePoint(origin, this.Scroller);
 
                         // The front item is recycled only after the item at index 3 has moved
                         // above the viewport. This keeps a few hidden items ahead of the view, so
@@ -1831,7 +1831,7 @@ namespace IXVEVO.Visuals
                         if (this.FirstDataIndex > 0)
                         {
                             // Determine if we need a new item.
-                            Point backThirdBottom = thirdBackChild.TranslatePoint(orgin, this.Scroller);
+                            Point backThirdBottom = thirdBackChild.TranslatePoint(origin, this.Scroller);
 
                             // The mirror case for scrolling back: the last item is reused as the
                             // new first item only once the third item from the end is below the
@@ -1863,7 +1863,7 @@ namespace IXVEVO.Visuals
                     if (this.LastDataIndex < this.ItemData.Count - 1)
                     {
                         // Determine if we need a new item.
-                        Point frontThirdLeft = thirdFrontChild.TranslatePoint(orgin, this.Scroller);
+                        Point frontThirdLeft = thirdFrontChild.TranslatePoint(origin, this.Scroller);
 
                         if (frontThirdLeft.X < 0)
                         {
@@ -1890,7 +1890,7 @@ namespace IXVEVO.Visuals
                         if (this.FirstDataIndex > 0)
                         {
                             // Determine if we need a new item.
-                            Point backThirdRight = thirdBackChild.TranslatePoint(orgin, this.Scroller);
+                            Point backThirdRight = thirdBackChild.TranslatePoint(origin, this.Scroller);
 
                             if (backThirdRight.X > this.Scroller.ActualWidth)
                             {

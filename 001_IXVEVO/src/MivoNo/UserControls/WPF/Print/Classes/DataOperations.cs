@@ -155,10 +155,10 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 			xmlDocument.AppendChild(xmldecl);
 			xmlDocument.AppendChild(root);
 
-			XmlElement prefferedPaperSizeElement = Conversion.ConvertToXmlElement(ref xmlDocument, preferredPaperSizeCollection);
+			XmlElement preferredPaperSizeElement = Conversion.ConvertToXmlElement(ref xmlDocument, preferredPaperSizeCollection);
 			XmlElement northAmericanPaperSizeElement = GetXmlElementForNorthAmericanPaperSizes(ref xmlDocument);
 
-			root.AppendChild(prefferedPaperSizeElement);
+			root.AppendChild(preferredPaperSizeElement);
 			root.AppendChild(northAmericanPaperSizeElement);
 
 			// The file is saved and then reloaded by the caller, so the in-memory document always
@@ -285,8 +285,8 @@ namespace MivoNo.UserControls.WPF.Print.Classes
 			}
 			else
 			{
-				XmlElement prefferedPaperSizeElement = Conversion.ConvertToXmlElement(ref xmlDocument, preferredPaperSizeCollection);
-				xmlDocument.DocumentElement.AppendChild(prefferedPaperSizeElement);
+				XmlElement preferredPaperSizeElement = Conversion.ConvertToXmlElement(ref xmlDocument, preferredPaperSizeCollection);
+				xmlDocument.DocumentElement.AppendChild(preferredPaperSizeElement);
 				xmlDocument.Save(dataLocationFullPath);
 
 				preferredPaperSizesElement = (xmlDocument.DocumentElement.SelectSingleNode("/DataRoot/PreferredPaperSizes") as XmlElement);
