@@ -18,12 +18,12 @@ namespace IXVEVO.Helpers
         public static BitmapImage GetImageSource(string filename, int decodePixelWidth)
         {
             // read the bytes since actually loading ourselves avoids locks and allows immediate disposal.
-            byte[] rgb = File.ReadAllBytes(filename);
+            byte[] imageBytes = File.ReadAllBytes(filename);
             // The stream is not disposed here. The bitmap holds it as its StreamSource.
-            MemoryStream ms = new MemoryStream(rgb);
+            MemoryStream ms = new MemoryStream(imageBytes);
             BitmapImage bmi = new BitmapImage();
             bmi.BeginInit();
-            bmi.CacheOption = BitmapCacheOption.Default; // changedto BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some dektops
+            bmi.CacheOption = BitmapCacheOption.Default; // changed to BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some desktops
             bmi.StreamSource = ms;
             // Only the width is set, so the height is scaled to keep the aspect ratio.
             bmi.DecodePixelWidth = decodePixelWidth;
@@ -34,11 +34,11 @@ namespace IXVEVO.Helpers
         public static BitmapImage GetImageSource(string filename)
         {
             // read the bytes since actually loading ourselves avoids locks and allows immediate disposal.
-            byte[] rgb = File.ReadAllBytes(filename);
-            MemoryStream ms = new MemoryStream(rgb);
+            byte[] imageBytes = File.ReadAllBytes(filename);
+            MemoryStream ms = new MemoryStream(imageBytes);
             BitmapImage bmi = new BitmapImage();
             bmi.BeginInit();
-            bmi.CacheOption = BitmapCacheOption.Default; // changedto BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some dektops
+            bmi.CacheOption = BitmapCacheOption.Default; // changed to BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some desktops
             bmi.StreamSource = ms;
             bmi.EndInit();
             return bmi;
@@ -47,12 +47,12 @@ namespace IXVEVO.Helpers
         public static BitmapImage GetFrozenImageSource(string filename, int decodePixelWidth)
         {
             // read the bytes since actually loading ourselves avoids locks and allows immediate disposal.
-            byte[] rgb = File.ReadAllBytes(filename);
-            MemoryStream ms = new MemoryStream(rgb);
+            byte[] imageBytes = File.ReadAllBytes(filename);
+            MemoryStream ms = new MemoryStream(imageBytes);
             BitmapImage bmi = new BitmapImage();
             bmi.BeginInit();
             bmi.DecodePixelWidth = decodePixelWidth;
-            bmi.CacheOption = BitmapCacheOption.Default; // changedto BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some dektops
+            bmi.CacheOption = BitmapCacheOption.Default; // changed to BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some desktops
             bmi.StreamSource = ms;
             bmi.EndInit();
             // Freezing makes the image readable from threads other than the one that created it.
@@ -63,11 +63,11 @@ namespace IXVEVO.Helpers
         public static BitmapImage GetFrozenImageSource(string filename)
         {
             // read the bytes since actually loading ourselves avoids locks and allows immediate disposal.
-            byte[] rgb = File.ReadAllBytes(filename);
-            MemoryStream ms = new MemoryStream(rgb);
+            byte[] imageBytes = File.ReadAllBytes(filename);
+            MemoryStream ms = new MemoryStream(imageBytes);
             BitmapImage bmi = new BitmapImage();
             bmi.BeginInit();
-            bmi.CacheOption = BitmapCacheOption.Default; // changedto BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some dektops
+            bmi.CacheOption = BitmapCacheOption.Default; // changed to BitmapCacheOption.Default to resolve the issue in which black line at the bottom of page for some images, slight hit in performance on some desktops
             bmi.StreamSource = ms;
             bmi.EndInit();
             bmi.Freeze();
@@ -88,8 +88,8 @@ namespace IXVEVO.Helpers
             {
                 // A file that can be read but fails to decode returns false here without trying
                 // the URI path.
-                byte[] rgb = File.ReadAllBytes(filename);
-                MemoryStream ms = new MemoryStream(rgb);
+                byte[] imageBytes = File.ReadAllBytes(filename);
+                MemoryStream ms = new MemoryStream(imageBytes);
                 try
                 {
                     src= new BitmapImage();
@@ -168,8 +168,8 @@ namespace IXVEVO.Helpers
         public static String GetSerializedImageThumbnail(string filename)
         {
             // read the bytes since actually loading ourselves avoids locks and allows immediate disposal.
-            byte[] rgb = File.ReadAllBytes(filename);
-            MemoryStream ms = new MemoryStream(rgb);
+            byte[] imageBytes = File.ReadAllBytes(filename);
+            MemoryStream ms = new MemoryStream(imageBytes);
             BitmapImage bmi = new BitmapImage();
             bmi.BeginInit();
             bmi.CacheOption = BitmapCacheOption.None;
