@@ -103,7 +103,7 @@ namespace PhotoCanvas.Workers
         }
 
         /// <summary>
-        /// Returns true if the given image fileappears in the database
+        /// Returns true if the given image file appears in the database
         /// </summary>
         public static bool DBImageExists(string filepath)
         {
